@@ -1,6 +1,7 @@
 namespace INFINITYHDCapture
 {
     using Quabevel;
+    using Quabevel.HdCam;
     using Microsoft.Win32;
     using System;
     using System.ComponentModel;
@@ -1040,6 +1041,18 @@ namespace INFINITYHDCapture
             }
             // Settings are stored after every save attempt, successful or not.
             updateSaveSettings();
+        }
+
+        void grabber(object sender, DoWorkEventArgs e)
+        {
+            // Runs on a worker thread like capture; the grabbed BMP is saved under the next number.
+            using (MemoryStream ms = new MemoryStream(this.m_camera.GetImage(HdCamImageFormat.BMP)))
+            using (Bitmap bm = new Bitmap(ms))
+            {
+                save_image(bm);
+            }
+            this.p_grabbing = false;
+            this.bw_grab.ReportProgress(100);
         }
 
         void capture(object sender, DoWorkEventArgs e)

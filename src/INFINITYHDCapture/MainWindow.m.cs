@@ -1,5 +1,7 @@
 namespace INFINITYHDCapture
 {
+    using Quabevel.HdCam;
+
     partial class MainWindow
     {
         #region variables

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.ComponentModel;
@@ -14,6 +15,18 @@ namespace Quabevel
         /// </summary>
         private Socket m_cmdSocket;
         private string m_linkLocalIPAddress;
+        /// <summary>
+        /// TCP port of the camera's command shell.
+        /// </summary>
+        public const int CommandPort = 23;
+        /// <summary>
+        /// Link-local address of an unprogrammed camera; the environment setting
+        /// HDCAM_UNPROGRAMMED_ADDRESS points it elsewhere.
+        /// </summary>
+        public static string UnprogrammedAddress
+        {
+            get { return Environment.GetEnvironmentVariable("HDCAM_UNPROGRAMMED_ADDRESS") ?? "169.254.13.1"; }
+        }
         public string LinkLocalIPAddress { get { return m_linkLocalIPAddress; } private set { m_linkLocalIPAddress = value; } }
 
         public HdCamEthernet(string mac)
@@ -110,6 +123,29 @@ namespace Quabevel
             return m_cmdSocket.Receive(buffer);
         }
 
+        protected override byte[] readAll()
+        {
+            byte[] b = new byte[65536];
+            int n = 0;
+            while (HasSocketData(1000))
+            {
+                int r = m_cmdSocket.Receive(b, n, b.Length - n, SocketFlags.None);
+                if (r <= 0)
+                    break;
+                n += r;
+                if (n == b.Length)
+                    Array.Resize(ref b, b.Length * 2);
+            }
+            Array.Resize(ref b, n);
+            return b;
+        }
+
+        private void connectCommandSocket(string address)
+        {
+            m_cmdSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            m_cmdSocket.Connect(IPAddress.Parse(address), CommandPort);
+        }
+
         protected override int write(byte[] buffer)
         {
             return m_cmdSocket.Send(buffer);
@@ -157,15 +193,15 @@ namespace Quabevel
 
             // This overrides the MAC-derived address; the change lasts until SerialNumber changes
             // again and OnSerialNumberChanged resets it.
-            LinkLocalIPAddress = "169.254.13.1";   //169.254.13.1 is the default link-local IP of the unproramed camera
+            LinkLocalIPAddress = UnprogrammedAddress;
 
             if (IsActiveQuickFail() == false) throw new Exception("Failed to connect to the camera because the camera is not responding to ping(at this time), confirm the camera is running.");
 
             connectCommandSocket(LinkLocalIPAddress);
 
-            // Calls Connect rather than base.ConnectRaw, which is the step ConnectRaw uses after
-            // opening the socket.
-            Connect();
+            // The socket is open already, so only the connected state and OnConnect remain.
+            base.ConnectRaw();
+            OnConnect();
         }
         public override void Disconnect()
         {

@@ -157,6 +157,17 @@ namespace Quabevel
             return BulkCopy(output, j, input, i, input.Length - i);
         }
 
+        /// <summary>
+        /// Copies as much of count bytes from input[i] to output[j] as fits in output, and
+        /// returns how many were copied.
+        /// </summary>
+        private int BulkCopy(byte[] output, int j, byte[] input, int i, int count)
+        {
+            int n = Math.Min(count, output.Length - j);
+            Array.Copy(input, i, output, j, n);
+            return n;
+        }
+
         // Format returned: byte[channels, banks][size]
         public byte[,][] GetFPN(int n, int nBanks, int[] blocks, int blockCount, int size)
         {
@@ -507,14 +518,13 @@ namespace Quabevel
                 // decode
                 if (magicNumber == 0xBB11)
                 {
-                    // 0xBB11 entries are 4 bytes. The first value is stored as a y position but is
-                    // placed in Point.X.
+                    // 0xBB11 entries are 4 bytes: the y position, then the x position.
                     int loc = start + 4;
                     for (int j = 0; j < numClusters; j++)
                     {
                         ushort startYPos = BitConverter.ToUInt16(blockData, loc);
                         ushort xpos = BitConverter.ToUInt16(blockData, loc + 2);
-                        points.Add(new Point(startYPos, xpos));
+                        points.Add(new Point(xpos, startYPos));
                         loc += 4;
                     }
                 }

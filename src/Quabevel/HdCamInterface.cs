@@ -309,9 +309,8 @@ namespace Quabevel
             {
                 int startIndex;
                 string data = VersionString;
-                // "HD GigE Camera Version" is 22 characters, so adding 9 starts the slice inside
-                // the marker text; the substring runs from there to the next colon and is trimmed.
-                startIndex = data.IndexOf("HD GigE Camera Version") + 9;
+                // The version runs from the end of the marker to the next colon and is trimmed.
+                startIndex = data.IndexOf("HD GigE Camera Version") + "HD GigE Camera Version".Length;
                 int endIndex = data.IndexOf(":", startIndex);
                 return data.Substring(startIndex, endIndex - startIndex).Trim();
             }
@@ -520,6 +519,76 @@ namespace Quabevel
         public string GetTextResponse()
         {
             return internalGetTextResponse(null, 0);
+        }
+
+        /// <summary>
+        /// Send a command and return its reply lines
+        /// </summary>
+        public string ExecuteCommand(string command)
+        {
+            SendCommand(command);
+            return GetResponse();
+        }
+
+        /// <summary>
+        /// Send a command whose reply is a whole text, such as the XML model
+        /// </summary>
+        public string ExecuteTextCommand(string command)
+        {
+            SendCommand(command);
+            return GetTextResponse();
+        }
+
+        /// <summary>
+        /// Read a whole text reply, up to the empty line that closes it
+        /// </summary>
+        private string internalGetTextResponse(BackgroundWorker bgw, double expectedDuration)
+        {
+            StringBuilder text = new StringBuilder();
+            DateTime startTime = DateTime.Now;
+            while (!text.ToString().Replace("\r", "").EndsWith("\n\n"))
+            {
+                byte[] data = readAll();
+                if (data.Length > 0)
+                {
+                    text.Append(Conversions.ToString(data));
+                    continue;
+                }
+                TimeSpan runTime = DateTime.Now - startTime;
+                if (runTime > new TimeSpan(0, 0, 20))
+                    throw new TimeoutException(string.Format("Read timeout {0}s", runTime));
+                if (bgw != null && expectedDuration > 0)
+                    bgw.ReportProgress((int)(runTime.TotalSeconds / expectedDuration * 100));
+                Thread.Sleep(50);
+            }
+
+            string reply = text.ToString().Trim();
+            if (reply.StartsWith("CameraERR:"))
+                throw new Exception(reply);
+            return reply;
+        }
+
+        /// <summary>
+        /// Send a command whose reply gives the number of bytes that follow it
+        /// </summary>
+        private int internalDownload(string command, BackgroundWorker bgw, double expectedDuration)
+        {
+            SendCommand(command);
+            return int.Parse(internalGetResponse(bgw, expectedDuration));
+        }
+
+        /// <summary>
+        /// Write the buffer into a flash block; the camera acknowledges once it has it all
+        /// </summary>
+        public void FlashWrite(int block, byte[] buffer, BackgroundWorker bgw)
+        {
+            internalDownload(string.Format("UP {0}&{1}", block, buffer.Length), buffer, 0, bgw);
+            GetResponse();
+        }
+
+        public int GetRegister(registerType type, int register)
+        {
+            return int.Parse(ExecuteCommand(string.Format("RR:{0}:{1}", cmdRegTypes[type], register)));
         }
 
         /// <summary>
@@ -826,10 +895,8 @@ namespace Quabevel
 
         public string GetModelId()
         {
-            // m.Groups.Count is never 0, because group 0 always exists. A version with no
-            // "Ver<digit>" therefore returns an empty string instead of throwing.
             Match m = Regex.Match(VersionString, @"Ver(\d)");
-            if (m.Groups.Count == 0)
+            if (!m.Success)
                 throw new Exception("Could not determine the number of IMU's in the camera");
 
             return m.Groups[1].ToString();
@@ -863,9 +930,7 @@ namespace Quabevel
             //Version Data: ... {More Data} NAND flash status: Pages: 4096: erase Blocks: 1024: ... {More data}
             m = Regex.Match(resp, @"NAND flash status: Pages: (\d*): Erase Blocks: (\d*):"); //>version 5.1.13 flash blocks
 
-            // The regex result always has groups, so this check never fires. A failed match gives
-            // an empty group, and int.Parse throws on it.
-            if (m.Groups.Count == 0)
+            if (!m.Success)
                 throw new Exception("Didn't contain flash info for query");
 
             return int.Parse(m.Groups[1].ToString());
@@ -887,11 +952,10 @@ namespace Quabevel
             //Version Data: ... {More Data} NAND flash status: ... {More data} Page Size: 4096: ... {More data}
             m = Regex.Match(resp, @"NAND flash status: Pages: (\d*): Erase Blocks: (\d*): Page Size: (\d*):"); //>version 5.1.13 flash block page sizes
 
-            if (m.Groups.Count == 0)
+            if (!m.Success)
                 throw new Exception("Didn't contain flash info for query");
 
-            // This returns group 1, the Pages figure, not group 3, the page size.
-            return int.Parse(m.Groups[1].ToString());
+            return int.Parse(m.Groups[3].ToString());
         }
 
         public void UpgradeWithProgressAndReconnect(string filename)

@@ -20,6 +20,15 @@ namespace Quabevel
             }
         }
 
+        /// <summary>
+        /// Adds the top depth bits of every non-zero pixel of a 16-bit image to sum.
+        /// </summary>
+        public unsafe static void Sum(ushort[] sum, ushort[] image, int depth)
+        {
+            fixed (ushort* p = image)
+                AddShiftedNonZero(sum, p, depth);
+        }
+
         public static void Sum8(Rectangle roi, ushort[] sum, byte[] image, int width, int height)
         {
             int index = 0;

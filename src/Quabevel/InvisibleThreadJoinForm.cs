@@ -29,6 +29,13 @@ namespace Quabevel
             this.Close();
         }
 
+        void InvisibleThreadJoinForm_Load(object sender, EventArgs e)
+        {
+            // The form only waits for the thread, so it is never seen.
+            this.Opacity = 0;
+            this.ShowInTaskbar = false;
+        }
+
         /// <summary>
         /// Show is hidden to force modal use through ShowDialog, which blocks the caller until the
         /// thread ends.

@@ -35,6 +35,12 @@ namespace Quabevel
         public RawImage()
         { }
 
+        public RawImage(Size s)
+        {
+            this.Resolution = s;
+            this.Data = new T[s.Width * s.Height];
+        }
+
         public RawImage(int depth, int first, ImagerBayerPattern b, Size s)
         {
             this.BitDepth = depth;

@@ -148,6 +148,12 @@ namespace Quabevel
         { for (uint i = 0; i < sum.Length; i++) sum[i] += image[i]; }
 
         /// <summary>
+        /// Divides each sum by the number of frames summed, giving the mean frame.
+        /// </summary>
+        public static byte[] Divide8(UInt16[] sum, int n)
+        { byte[] image = new byte[sum.Length]; for (int i = 0; i < sum.Length; i++) image[i] = (byte)(sum[i] / n); return image; }
+
+        /// <summary>
         /// Subtracts in place and returns the same array. A byte larger than the stored value wraps
         /// around to a value near 65535.
         /// </summary>

@@ -58,6 +58,16 @@ namespace Quabevel.GUI
          public double Duration;
          public object Output;
          public double ElapsedSeconds;
+
+         /// <summary>The handler receives {form, duration, args} as its argument.</summary>
+         public ProgressStep(BackgroundProgressForm form, DoWorkEventHandler handler, object args,
+               string description, double duration, double guess) {
+            Handler = handler;
+            Argument = new object[] { form, duration, args };
+            Description = description;
+            Duration = duration;
+            EstimatedDuration = guess;
+         }
       }
 
       List<ProgressStep> pw_steps;

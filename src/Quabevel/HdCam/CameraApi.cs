@@ -159,6 +159,19 @@ namespace Quabevel.HdCam
          return Read(handle, sensor, buffer, 0, buffer.Length);
       }
 
+      /// <summary>Reads what the device has ready, at most <paramref name="length"/> bytes into
+      /// <paramref name="buffer"/> from <paramref name="offset"/>, without waiting.</summary>
+      /// <returns>Returns the number of bytes read, 0 when nothing is ready</returns>
+      public static int Read(int handle, int sensor, byte[] buffer, int offset, int length) {
+         int type;
+         int n = HdCamNative.HdCamReadFromDeviceEx(out type, handle, out sensor, buffer, length, offset);
+         if(n < 0) {
+            throw new Exception("Failed during an operation read: "
+               + HdCamNative.HdCamGetLastError());
+         }
+         return n;
+      }
+
       public static byte[] ReadAll(int handle) {
          byte[] data = new byte[65536];
          int read = 0;
