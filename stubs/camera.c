@@ -1,6 +1,6 @@
 /* STAND-IN for the HD camera itself: see camera.h. A command is ASCII ending in '\r'; a
- * reply is lines ending in '\n' closed by an empty line, and an error reply starts with
- * "CameraERR:". Binary replies give the byte count as such a reply, then the bytes. */
+ * reply is lines ending in '\n' closed by an empty line, and an error reply is one line
+ * starting with "CameraERR:". Binary replies give the byte count as such a reply, then the bytes. */
 #include "camera.h"
 
 #include <stdarg.h>
@@ -13,7 +13,7 @@
 
 static const char *defaults[][2] = {
     {"lucamserial", "INVALID"}, {"IsCameraSerialProgrammed", "NO"}, {"CSerialNumber", "NONE"},
-    {"MAC", "FF:FF:FF:FF:FF:FF"}, {"HardwareVersion", "1"}, {"PixelCorrection", "0"},
+    {"MAC", "FF:FF:FF:FF:FF:FF"}, {"Model", "1"}, {"HardwareVersion", "1"}, {"PixelCorrection", "0"},
     {"FullWidth", "64"}, {"FullHeight", "48"}, {"Exposure", "100"}, {"ImagerCount", "1"},
 };
 
@@ -47,6 +47,16 @@ static int get_int(camera *c, const char *name)
 {
     const char *v = get(c, name);
     return v ? atoi(v) : 0;
+}
+
+/* A new session: what was half sent or not yet read is dropped. */
+void camera_reset_io(camera *c)
+{
+    free(c->recv);
+    c->recv = NULL;
+    c->recv_len = c->recv_need = 0;
+    c->cmd_len = 0;
+    c->out_len = c->out_pos = 0;
 }
 
 void camera_init(camera *c)
@@ -85,6 +95,19 @@ static void reply(camera *c, const char *fmt, ...)
     emit(c, "\n\n", 2);
 }
 
+/* An error reply is its one line, with no empty line after it. */
+static void error(camera *c, const char *fmt, ...) __attribute__((format(printf, 2, 3)));
+static void error(camera *c, const char *fmt, ...)
+{
+    char line[2048];
+    va_list ap;
+    va_start(ap, fmt);
+    vsnprintf(line, sizeof line, fmt, ap);
+    va_end(ap);
+    emit(c, line, strlen(line));
+    emit(c, "\n", 1);
+}
+
 static void binary_reply(camera *c, const unsigned char *data, size_t n)
 {
     reply(c, "%zu", n);
@@ -93,8 +116,8 @@ static void binary_reply(camera *c, const unsigned char *data, size_t n)
 
 static void version_text(camera *c, char *buf, size_t n)
 {
-    snprintf(buf, n, "HD GigE Camera Version 5.1.13:03/27/2013: Ver%d: NAND flash status: Pages: %d: "
-             "Erase Blocks: %d: Page Size: %d: Hardware: %s:", 1, c->blocks, c->blocks / 4,
+    snprintf(buf, n, "HD GigE Camera Version 5.1.13:03/27/2013: Ver%s: NAND flash status: Pages: %d: "
+             "Erase Blocks: %d: Page Size: %d: Hardware: %s:", get(c, "Model"), c->blocks, c->blocks / 4,
              c->block_size, get(c, "HardwareVersion"));
 }
 
@@ -110,7 +133,7 @@ static void send_image(camera *c, const char *format)
     size_t n;
     unsigned char *img;
     if (w <= 0 || h <= 0) {
-        reply(c, "CameraERR: bad image size %dx%d", w, h);
+        error(c, "CameraERR: bad image size %dx%d", w, h);
         return;
     }
     if (strcmp(format, "BMP") == 0) {
@@ -131,7 +154,7 @@ static void send_image(camera *c, const char *format)
         int bytes = strcmp(format, "RAW") == 0 ? 1 : strcmp(format, "RGB") == 0 ? 3
                   : strcmp(format, "RAW16") == 0 ? 2 : 0;
         if (bytes == 0) {
-            reply(c, "CameraERR: unknown image format %s", format);
+            error(c, "CameraERR: unknown image format %s", format);
             return;
         }
         n = (size_t)w * h * bytes;
@@ -153,7 +176,7 @@ static void send_xml_model(camera *c)
 {
     const char *model = getenv("HDCAM_STUB_XML");
     if (model && strcmp(model, "0") == 0) {
-        reply(c, "CameraERR: no XML model");
+        error(c, "CameraERR: no XML model");
         return;
     }
     reply(c, "<?xml version=\"1.0\"?>\n<Camera>\n  <ModelId>1</ModelId>\n  <ImagerCount>%d</ImagerCount>\n</Camera>",
@@ -175,7 +198,7 @@ static void command(camera *c, char *cmd)
         if (v)
             reply(c, "%s=%s", cmd + 4, v);
         else
-            reply(c, "CameraERR: unknown parameter %s", cmd + 4);
+            error(c, "CameraERR: unknown parameter %s", cmd + 4);
     } else if (strncmp(cmd, "SET:", 4) == 0 && (eq = strchr(cmd, '=')) != NULL) {
         *eq = 0;
         set(c, cmd + 4, eq + 1);
@@ -197,7 +220,7 @@ static void command(camera *c, char *cmd)
     } else if (strncmp(cmd, "PROGRAM_", 8) == 0) {
         char mac[64], year[16], week[16], count[16];
         if (sscanf(cmd + 8, "%63[^,],%15[^,],%15[^,],%15s", mac, year, week, count) != 4) {
-            reply(c, "CameraERR: bad PROGRAM_ command");
+            error(c, "CameraERR: bad PROGRAM_ command");
             return;
         }
         set(c, "MAC", mac);
@@ -218,12 +241,12 @@ static void command(camera *c, char *cmd)
         send_image(c, cmd + 7);
     } else if (sscanf(cmd, "DOWN %d", &a) == 1) {
         if (a < 0 || a >= c->blocks)
-            reply(c, "CameraERR: no flash block %d", a);
+            error(c, "CameraERR: no flash block %d", a);
         else
             binary_reply(c, c->flash + (size_t)a * c->block_size, c->block_size);
     } else if (sscanf(cmd, "UP %d&%ld", &a, &len) == 2) {
         if (a < 0 || a >= c->blocks || len <= 0 || len > c->block_size)
-            reply(c, "CameraERR: bad flash write %d, %ld bytes", a, len);
+            error(c, "CameraERR: bad flash write %d, %ld bytes", a, len);
         else {
             c->recv_need = (size_t)len;
             c->recv_block = a;
@@ -232,7 +255,7 @@ static void command(camera *c, char *cmd)
         memset(c->flash, 0xFF, (size_t)(a + 1) * c->block_size);
         reply(c, "OK");
     } else {
-        reply(c, "CameraERR: unknown command %s", cmd);
+        error(c, "CameraERR: unknown command %s", cmd);
     }
 }
 
@@ -249,7 +272,7 @@ static void received(camera *c)
         if ((int)~sum == c->recv_checksum)
             reply(c, "Upgrade Complete");
         else
-            reply(c, "CameraERR: upgrade checksum %d does not match %ld", (int)~sum, c->recv_checksum);
+            error(c, "CameraERR: upgrade checksum %d does not match %ld", (int)~sum, c->recv_checksum);
     }
     free(c->recv);
     c->recv = NULL;

@@ -27,6 +27,7 @@ typedef struct camera {
 } camera;
 
 void camera_init(camera *c);
+void camera_reset_io(camera *c);
 void camera_input(camera *c, const unsigned char *data, size_t n);
 size_t camera_output(camera *c, unsigned char *buf, size_t max);
 

@@ -79,7 +79,7 @@ int HdCamOpenDevice(int number)
         last_error = InvalidDevice;
         return 0;
     }
-    device(number);
+    camera_reset_io(device(number));
     opened[number] = 1;
     return number + 1;
 }

@@ -546,7 +546,9 @@ namespace Quabevel
         {
             StringBuilder text = new StringBuilder();
             DateTime startTime = DateTime.Now;
-            while (!text.ToString().Replace("\r", "").EndsWith("\n\n"))
+            // The reply ends at its closing empty line; an error reply is its one line.
+            while (!text.ToString().Replace("\r", "").EndsWith("\n\n")
+                && !(text.ToString().StartsWith("CameraERR:") && text.ToString().EndsWith("\n")))
             {
                 byte[] data = readAll();
                 if (data.Length > 0)
