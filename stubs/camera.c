@@ -82,9 +82,12 @@ static void emit(camera *c, const void *data, size_t n)
     c->out_len += n;
 }
 
-/* One text reply: the text's lines, then the empty line that closes it. */
-static void reply(camera *c, const char *fmt, ...) __attribute__((format(printf, 2, 3)));
-static void reply(camera *c, const char *fmt, ...)
+/* A text reply is its lines, then the empty line that closes it; an error reply is its
+ * one line, with no empty line after it. */
+#define reply(c, ...) say(c, "\n\n", __VA_ARGS__)
+#define error(c, ...) say(c, "\n", __VA_ARGS__)
+static void say(camera *c, const char *end, const char *fmt, ...) __attribute__((format(printf, 3, 4)));
+static void say(camera *c, const char *end, const char *fmt, ...)
 {
     char line[2048];
     va_list ap;
@@ -92,20 +95,7 @@ static void reply(camera *c, const char *fmt, ...)
     vsnprintf(line, sizeof line, fmt, ap);
     va_end(ap);
     emit(c, line, strlen(line));
-    emit(c, "\n\n", 2);
-}
-
-/* An error reply is its one line, with no empty line after it. */
-static void error(camera *c, const char *fmt, ...) __attribute__((format(printf, 2, 3)));
-static void error(camera *c, const char *fmt, ...)
-{
-    char line[2048];
-    va_list ap;
-    va_start(ap, fmt);
-    vsnprintf(line, sizeof line, fmt, ap);
-    va_end(ap);
-    emit(c, line, strlen(line));
-    emit(c, "\n", 1);
+    emit(c, end, strlen(end));
 }
 
 static void binary_reply(camera *c, const unsigned char *data, size_t n)
