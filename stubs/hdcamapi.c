@@ -64,6 +64,7 @@ int HdCamEnumDeviceEx(HdCamDevDescriptionEx *desc, unsigned int count)
     for (unsigned int i = 0; i < count; i++) {
         memset(&desc[i], 0, sizeof desc[i]);
         desc[i].DeviceId = 0x6500 + i;
+        /* the camera's first parameter is its serial, lucamserial */
         strncpy(desc[i].SerialNum, device(i)->values[0], sizeof desc[i].SerialNum - 1);
         strcpy(desc[i].Path, "usb:hdcam/");
         desc[i].Path[strlen(desc[i].Path)] = (char)('0' + i);

@@ -14,7 +14,8 @@ namespace INFINITYHDCapture
         public AboutWindow(HdCamSilverado camera, bool isCamStarted)
         {
             this.InitializeComponent();
-            this.m_lblAbout.Text = Application.ProductName + " " + Application.ProductVersion + "\n\n"
+            System.Reflection.AssemblyName program = typeof(AboutWindow).Assembly.GetName();
+            this.m_lblAbout.Text = program.Name + " " + program.Version + "\n\n"
                 + (isCamStarted
                     ? "Camera serial number: " + camera.CameraSerialNumber
                         + "\nFirmware version: " + camera.FirmwareVersion
