@@ -939,7 +939,7 @@ namespace Quabevel
         }
 
         /// <summary>
-        /// Return the max number of pages in NAND flash memory
+        /// Return the size of a NAND flash page, in bytes
         /// </summary>
         /// <returns></returns>
         public int GetFlashBlockSize()
