@@ -544,16 +544,15 @@ namespace Quabevel
         /// </summary>
         private string internalGetTextResponse(BackgroundWorker bgw, double expectedDuration)
         {
-            StringBuilder text = new StringBuilder();
+            string reply = "";
             DateTime startTime = DateTime.Now;
             // The reply ends at its closing empty line; an error reply is its one line.
-            while (!text.ToString().Replace("\r", "").EndsWith("\n\n")
-                && !(text.ToString().StartsWith("CameraERR:") && text.ToString().EndsWith("\n")))
+            while (!reply.Replace("\r", "").EndsWith("\n\n") && !(reply.StartsWith("CameraERR:") && reply.EndsWith("\n")))
             {
                 byte[] data = readAll();
                 if (data.Length > 0)
                 {
-                    text.Append(Conversions.ToString(data));
+                    reply += Conversions.ToString(data);
                     continue;
                 }
                 TimeSpan runTime = DateTime.Now - startTime;
@@ -564,7 +563,7 @@ namespace Quabevel
                 Thread.Sleep(50);
             }
 
-            string reply = text.ToString().Trim();
+            reply = reply.Trim();
             if (reply.StartsWith("CameraERR:"))
                 throw new Exception(reply);
             return reply;
