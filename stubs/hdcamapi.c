@@ -24,7 +24,6 @@ typedef void (*HdCamEventCallback)(int context, int eventId);
 
 static camera cameras[MAX_CAMERAS];
 static int created[MAX_CAMERAS], opened[MAX_CAMERAS];
-static HdCamEventCallback callbacks[MAX_CAMERAS];
 static int last_error;
 
 enum { NoError, InvalidArgument, InvalidDevice, InvalidImager, InvalidDeviceHandle };
@@ -172,13 +171,11 @@ int HdCamGetLastErrorFromDevice(int h)
     return last_error;
 }
 
-/* Kept so the caller's registration holds; the stand-in camera raises no events. */
+/* The stand-in camera raises no events, so the callback is never called. */
 int HdCamRegisterEventCallback(int h, int mask, HdCamEventCallback callback, int context)
 {
     (void)mask;
+    (void)callback;
     (void)context;
-    if (!handle(h))
-        return 0;
-    callbacks[h - 1] = callback;
-    return h;
+    return handle(h) ? h : 0;
 }
