@@ -33,7 +33,6 @@ namespace Quabevel
         {
             // The form only waits for the thread, so it is never seen.
             this.Opacity = 0;
-            this.ShowInTaskbar = false;
         }
 
         /// <summary>

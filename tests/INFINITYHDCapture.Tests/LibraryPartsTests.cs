@@ -121,16 +121,19 @@ namespace INFINITYHDCapture.Tests
         [Fact]
         public void InvisibleThreadJoinFormWaitsForThread()
         {
-            var worker = new Thread(() => Thread.Sleep(300));
-            worker.Start();
-            using (var form = new InvisibleThreadJoinForm(worker))
+            foreach (int ms in new[] { 300, 50 })
             {
-                bool seen = true;
-                form.Shown += (s, e) => seen = form.Opacity > 0;
-                form.ShowDialog();
-                Assert.False(worker.IsAlive);
-                Assert.False(seen);
-                Assert.Throws<Exception>(() => form.Show());
+                var worker = new Thread(() => Thread.Sleep(ms));
+                worker.Start();
+                using (var form = new InvisibleThreadJoinForm(worker))
+                {
+                    bool seen = true;
+                    form.Shown += (s, e) => seen = form.Opacity > 0;
+                    form.ShowDialog();
+                    Assert.False(worker.IsAlive);
+                    Assert.False(seen);
+                    Assert.Throws<Exception>(() => form.Show());
+                }
             }
         }
 
