@@ -158,12 +158,12 @@ namespace Quabevel
         }
 
         /// <summary>
-        /// Copies as much of count bytes from input[i] to output[j] as fits in output, and
-        /// returns how many were copied.
+        /// Copies as much of count bytes from input[i] to output[j] as fits in output and as
+        /// input still holds, and returns how many were copied.
         /// </summary>
         private int BulkCopy(byte[] output, int j, byte[] input, int i, int count)
         {
-            int n = Math.Min(count, output.Length - j);
+            int n = Math.Min(Math.Min(count, output.Length - j), input.Length - i);
             Array.Copy(input, i, output, j, n);
             return n;
         }
@@ -209,8 +209,8 @@ namespace Quabevel
                 {
                     // Concatenate the FPN from the rest of the blocks - dims: [n, blocks, size]
                     int count = BulkCopy(buffer, 0, blockData[m], 16);
-                    byte[] block = null;
-                    int k = 0;
+                    byte[] block = blockData[m];
+                    int k = 16 + count;
                     int currentFlashBlock = blockList[m];
                     // Each channel's data starts at offset 16 of its header block and continues
                     // into the blocks that follow it, until size*2 bytes are gathered. For
@@ -222,11 +222,11 @@ namespace Quabevel
                         k = BulkCopy(buffer, count, block, 0, bufferLength - count);
                         count += k;
                     }
-                    // block and k belong to the last continuation block read, so block[k] is the
-                    // first byte after the copied data. That byte must still be 0xFF, the erased
-                    // value. If the whole buffer fitted in the header block, block stays null and
-                    // this line throws.
-                    if (block[k] != 0xFF)
+                    // block and k belong to the last block read (the header block when no
+                    // continuation block was needed), so block[k] is the first byte after the
+                    // copied data. That byte must still be 0xFF, the erased value. Data that ends
+                    // on a block boundary has no such byte, and is not checked.
+                    if (k < block.Length && block[k] != 0xFF)
                         throw new Exception(Strings.CorruptCalibrationData + block[k]);
 
                     fpn[m, 0] = new byte[size];
@@ -466,6 +466,7 @@ namespace Quabevel
                     // Each 4-byte group holds bank 0 in bytes 0-1 and bank 1 in bytes 2-3.
                     // tempIndex chooses which pair is overwritten, and the other bank is left as
                     // it was.
+                    getFlashBlock(imager + blockToUpdate);
                     for (int j = k; j < FlashCache[imager + blockToUpdate].Length; j += 4)
                     {
                         if (baseBlock >= fpn.Length)

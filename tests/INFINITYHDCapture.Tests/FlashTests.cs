@@ -94,41 +94,51 @@ namespace INFINITYHDCapture.Tests
         public void FpnOldLayouts()
         {
             HdCamFlash flash = camera.Flash;
-            byte[] fpn = Pattern(1500, 3);
+            // 2500 values span three blocks in both layouts.
+            byte[] fpn = Pattern(2500, 3);
 
             flash.WriteFpn(0xFE500418, 6, fpn, 0);
-            flash.WriteFpn(0xFE500529, 8, fpn.Reverse().ToArray(), 77);
+            flash.WriteFpn(0xFE500529, 9, fpn.Reverse().ToArray(), 77);
             flash.Reset();
 
-            Assert.Equal(fpn, flash.GetFPN(1, 1, new[] { 6 }, 2, 1500)[0, 0]);
+            Assert.Equal(fpn, flash.GetFPN(1, 1, new[] { 6 }, 3, 2500)[0, 0]);
             Assert.Equal(0x418u, flash.GetFPNInfo(1, new[] { 6 })[0].Format);
-            Assert.Equal(fpn.Reverse().ToArray(), flash.GetFPN(1, new[] { 8 }, 1500)[0, 0]);
-            Assert.Equal(0x529u, flash.GetFPNInfo(1, new[] { 8 })[0].Format);
-            Assert.Equal(77, BitConverter.ToInt16(camera.FlashRead(8, null), 8));
+            Assert.Equal(fpn.Reverse().ToArray(), flash.GetFPN(1, new[] { 9 }, 2500)[0, 0]);
+            Assert.Equal(0x529u, flash.GetFPNInfo(1, new[] { 9 })[0].Format);
+            Assert.Equal(77, BitConverter.ToInt16(camera.FlashRead(9, null), 8));
         }
 
         [Fact]
         public void FpnNewLayout()
         {
             HdCamFlash flash = camera.Flash;
-            // Banks interleave in 4-byte groups: two bytes of bank 0, then two of bank 1.
-            byte[] data = Pattern(1200, 5);
-            camera.FlashWrite(12, Block(0xFE500545, 20.5f, 40.5f, 7, data.Take(1008).ToArray()), null);
-            camera.FlashWrite(13, Block(data.Skip(1008).ToArray()), null);
-            flash.Reset();
+            // Banks interleave in 4-byte groups: two bytes of bank 0, then two of bank 1. 400
+            // values fit in the header block, 1016 end on the second block's end, and 1200 need a
+            // third block.
+            byte[] data = null;
+            foreach (int size in new[] { 400, 1016, 1200 })
+            {
+                data = Pattern(size * 2, 5);
+                camera.FlashWrite(12, Block(0xFE500545, 20.5f, 40.5f, 7, data.Take(1008).ToArray()), null);
+                for (int at = 1008, block = 13; at < data.Length; at += 1024, block++)
+                    camera.FlashWrite(block, Block(data.Skip(at).Take(1024).ToArray()), null);
+                flash.Reset();
 
-            byte[,][] fpn = flash.GetFPN(1, 2, new[] { 12 }, 2, 600);
-            Assert.Equal(new byte[] { data[0], data[1], data[4], data[5] }, fpn[0, 0].Take(4));
-            Assert.Equal(new byte[] { data[2], data[3], data[6], data[7] }, fpn[0, 1].Take(4));
+                byte[,][] fpn = flash.GetFPN(1, 2, new[] { 12 }, (size * 2 + 16 + 1023) / 1024, size);
+                Assert.Equal(data.Where((x, i) => i / 2 % 2 == 0), fpn[0, 0]);
+                Assert.Equal(data.Where((x, i) => i / 2 % 2 == 1), fpn[0, 1]);
+            }
             PerPixelCalibrationInfo info = flash.GetFPNInfo(1, new[] { 12 })[0];
             Assert.Equal(new object[] { 0x545u, 7, 20.5, 40.5 }, new object[] { info.Format, info.SensorId, info.Temperature[0], info.Temperature[1] });
 
-            byte[] bank1 = Pattern(600, 9);
-            flash.UpdateFpn(1, new[] { 12 }, 2, 600, 0, 1, bank1, 30.5f);
+            // UpdateFpn with nothing cached but what it reads itself.
+            byte[] bank1 = Pattern(1200, 9);
             flash.Reset();
-            fpn = flash.GetFPN(1, 2, new[] { 12 }, 2, 600);
-            Assert.Equal(bank1, fpn[0, 1]);
-            Assert.Equal(new byte[] { data[0], data[1], data[4], data[5] }, fpn[0, 0].Take(4));
+            flash.UpdateFpn(1, new[] { 12 }, 3, 1200, 0, 1, bank1, 30.5f);
+            flash.Reset();
+            byte[,][] updated = flash.GetFPN(1, 2, new[] { 12 }, 3, 1200);
+            Assert.Equal(bank1, updated[0, 1]);
+            Assert.Equal(data.Where((x, i) => i / 2 % 2 == 0), updated[0, 0]);
             Assert.Equal(30.5, flash.GetFPNInfo(1, new[] { 12 })[0].Temperature[1]);
         }
 
@@ -141,6 +151,7 @@ namespace INFINITYHDCapture.Tests
             camera.FlashWrite(18, Block(0xFE500529u), null);
             camera.FlashWrite(19, Block(0xFE500418u), null);
             camera.FlashWrite(20, Block(0xFFFFFFFFu), null);
+            camera.FlashWrite(21, Block(0xFE500545u, 0f, 0f, 0, new byte[801]), null);
             flash.Reset();
 
             Assert.Equal("Flash block 16 has a bad calibration magic number 0x12345678.",
@@ -159,6 +170,8 @@ namespace INFINITYHDCapture.Tests
                 Assert.Throws<Exception>(() => flash.GetFPN(1, 2, new[] { 18 }, 1, 100)).Message);
             Assert.Equal("Flash block 20 is erased and holds no calibration.",
                 Assert.Throws<Exception>(() => flash.GetFPN(1, new[] { 20 }, 100)).Message);
+            Assert.Equal(Strings.CorruptCalibrationData + 0,
+                Assert.Throws<Exception>(() => flash.GetFPN(1, new[] { 21 }, 400)).Message);
             Assert.Throws<NotImplementedException>(() => flash.UpdateFpn(1, new[] { 18 }, 1, 100, 0, 0, new byte[100], 1));
         }
 
