@@ -217,7 +217,7 @@ namespace Quabevel
         /// <summary>
         /// A serial number of all F's is treated as unprogrammed; the comparison ignores case.
         /// </summary>
-        public override bool IsSerialNumberProgrammed { get { return SerialNumber.ToUpper() != "FFFFFFFFFFFF"; } }
+        public override bool IsSerialNumberProgrammed { get { return SerialNumber.Replace(":", "").ToUpper() != "FFFFFFFFFFFF"; } }
         public override bool IsBootFirmwareProgrammed { get { return true; } }
         public override string DriverVersionString { get { return ""; } }           //not applicable to ethernt camera system
     }

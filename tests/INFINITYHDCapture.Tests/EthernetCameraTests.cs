@@ -63,6 +63,9 @@ namespace INFINITYHDCapture.Tests
         {
             Environment.SetEnvironmentVariable("HDCAM_UNPROGRAMMED_ADDRESS", "127.0.0.1");
             var camera = new HdCamEthernet("FF:FF:FF:FF:FF:FF");
+            Assert.False(camera.IsSerialNumberProgrammed);
+            Assert.False(new HdCamEthernet("ff:ff:ff:ff:ff:ff").IsSerialNumberProgrammed);
+            Assert.True(new HdCamEthernet(CameraMac).IsSerialNumberProgrammed);
             try
             {
                 camera.ConnectUnprogrammed();
