@@ -169,8 +169,8 @@ static void send_xml_model(camera *c)
         error(c, "CameraERR: no XML model");
         return;
     }
-    reply(c, "<?xml version=\"1.0\"?>\n<Camera>\n  <ModelId>1</ModelId>\n  <ImagerCount>%d</ImagerCount>\n</Camera>",
-          get_int(c, "ImagerCount"));
+    reply(c, "<?xml version=\"1.0\"?>\n<Camera>\n  <ModelId>%s</ModelId>\n  <ImagerCount>%d</ImagerCount>\n</Camera>",
+          get(c, "Model"), get_int(c, "ImagerCount"));
 }
 
 static void command(camera *c, char *cmd)
