@@ -309,8 +309,9 @@ namespace Quabevel
             {
                 int startIndex;
                 string data = VersionString;
+                const string marker = "HD GigE Camera Version";
                 // The version runs from the end of the marker to the next colon and is trimmed.
-                startIndex = data.IndexOf("HD GigE Camera Version") + "HD GigE Camera Version".Length;
+                startIndex = data.IndexOf(marker) + marker.Length;
                 int endIndex = data.IndexOf(":", startIndex);
                 return data.Substring(startIndex, endIndex - startIndex).Trim();
             }
