@@ -29,6 +29,14 @@ namespace INFINITYHDCapture.Tests
             return Enumerable.Range(0, length).Select(i => (byte)(i * 7 + seed)).ToArray();
         }
 
+        /// <summary>
+        /// One bank of 0x545 data, whose 4-byte groups hold two bytes of bank 0, then two of bank 1.
+        /// </summary>
+        static byte[] Bank(byte[] data, int bank)
+        {
+            return data.Where((x, i) => i / 2 % 2 == bank).ToArray();
+        }
+
         /// <summary>A flash block holding the given words from its start, the rest erased.</summary>
         byte[] Block(params object[] words)
         {
@@ -112,9 +120,8 @@ namespace INFINITYHDCapture.Tests
         public void FpnNewLayout()
         {
             HdCamFlash flash = camera.Flash;
-            // Banks interleave in 4-byte groups: two bytes of bank 0, then two of bank 1. 400
-            // values fit in the header block, 1016 end on the second block's end, and 1200 need a
-            // third block.
+            // 400 values fit in the header block, 1016 end on the second block's end, and 1200
+            // need a third block.
             byte[] data = null;
             foreach (int size in new[] { 400, 1016, 1200 })
             {
@@ -125,8 +132,8 @@ namespace INFINITYHDCapture.Tests
                 flash.Reset();
 
                 byte[,][] fpn = flash.GetFPN(1, 2, new[] { 12 }, (size * 2 + 16 + 1023) / 1024, size);
-                Assert.Equal(data.Where((x, i) => i / 2 % 2 == 0), fpn[0, 0]);
-                Assert.Equal(data.Where((x, i) => i / 2 % 2 == 1), fpn[0, 1]);
+                Assert.Equal(Bank(data, 0), fpn[0, 0]);
+                Assert.Equal(Bank(data, 1), fpn[0, 1]);
             }
             PerPixelCalibrationInfo info = flash.GetFPNInfo(1, new[] { 12 })[0];
             Assert.Equal(new object[] { 0x545u, 7, 20.5, 40.5 }, new object[] { info.Format, info.SensorId, info.Temperature[0], info.Temperature[1] });
@@ -138,7 +145,7 @@ namespace INFINITYHDCapture.Tests
             flash.Reset();
             byte[,][] updated = flash.GetFPN(1, 2, new[] { 12 }, 3, 1200);
             Assert.Equal(bank1, updated[0, 1]);
-            Assert.Equal(data.Where((x, i) => i / 2 % 2 == 0), updated[0, 0]);
+            Assert.Equal(Bank(data, 0), updated[0, 0]);
             Assert.Equal(30.5, flash.GetFPNInfo(1, new[] { 12 })[0].Temperature[1]);
         }
 
