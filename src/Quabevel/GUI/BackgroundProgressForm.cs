@@ -21,8 +21,8 @@ namespace Quabevel.GUI
       /// </summary>
       string registry;
       /// <summary>
-      /// Stays null until the last step finishes or a step returns an Exception, and closing is
-      /// refused until then.
+      /// Stays null until the last step finishes or a step fails with an Exception; closing is
+      /// refused only while a step runs.
       /// </summary>
       public object Result;
       /// <summary>Initializes a new instance of the <see cref="BackgroundProgressForm"/> class.</summary>
@@ -156,9 +156,9 @@ namespace Quabevel.GUI
       }
 
       void pw_Cancel(object sender, FormClosingEventArgs e) {
-         // Keeps the user from closing mid-job; a cancelled step closes with Result still null, so
-         // this handler refuses that close as well.
-         if (Result==null) {
+         // Keeps the user from closing mid-job; once no step runs, the dialog may close, whatever
+         // Result holds.
+         if (worker.IsBusy) {
             e.Cancel = true;
          }
       }
@@ -199,7 +199,9 @@ namespace Quabevel.GUI
 
          step.ElapsedSeconds = seconds;
 
-         step.Output = e.Result;
+         // e.Result throws for a step that threw or was cancelled; a thrown exception becomes
+         // the step's output, as if the step had returned it.
+         step.Output = e.Error ?? (e.Cancelled ? null : e.Result);
 
          prg_SingleProgress.Value = 100;
 
@@ -221,9 +223,9 @@ namespace Quabevel.GUI
 
          // A step signals failure by returning an Exception as its result; that result is exposed
          // through Result.
-         if (e.Result != null  &&  e.Result is Exception) {
+         if (step.Output != null  &&  step.Output is Exception) {
             DialogResult = DialogResult.Abort;
-            Result = e.Result;
+            Result = step.Output;
             Close();
             return;
          }
