@@ -101,11 +101,13 @@ namespace Quabevel
 
             int totalBytes = 0;
 
-            // Drains the socket until no data arrives within 1 ms; each read may wait up to 250
-            // ms.
+            // Drains the socket until no data arrives within 1 ms, or the camera has closed its
+            // end (readable, but nothing to read); each read may wait up to 250 ms.
             while (HasSocketData(1000))
             {
                 int n = read(b);
+                if (n == 0)
+                    break;
 
                 totalBytes += n;
             }

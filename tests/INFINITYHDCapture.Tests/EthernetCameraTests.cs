@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Quabevel;
 using Xunit;
 
@@ -14,6 +15,13 @@ namespace INFINITYHDCapture.Tests
     {
         const string CameraMac = "00:0E:7F:00:10:20";
         const string SilentMac = "00:0E:7F:00:10:21";
+
+        /// <summary>Lets a test drain the command socket, as an aborted image download does.</summary>
+        class FlushingCamera : HdCamEthernet
+        {
+            public FlushingCamera() : base(CameraMac) {}
+            public void Flush() { flush(); }
+        }
 
         [Fact]
         public void Session()
@@ -51,6 +59,16 @@ namespace INFINITYHDCapture.Tests
             Assert.Contains("already connected", Assert.Throws<Exception>(() => camera.ConnectRaw()).Message);
             camera.Disconnect();
             Assert.Contains("already disconnected", Assert.Throws<Exception>(() => camera.Disconnect()).Message);
+
+            // The stand-in camera takes a new connection in place of the one before it and closes
+            // that one: draining the closed socket ends.
+            var first = new FlushingCamera();
+            first.Connect();
+            camera.Connect();
+            Assert.True(Task.Run(() => first.Flush()).Wait(5000));
+            first.Disconnect();
+            Assert.Equal("5.1.13", camera.FirmwareVersion);
+            camera.Disconnect();
 
             var silent = new HdCamEthernet(SilentMac);
             Assert.Contains("not responding to ping", Assert.Throws<Exception>(() => silent.Connect()).Message);
