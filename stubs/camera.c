@@ -216,6 +216,7 @@ static void command(camera *c, char *cmd)
         set(c, "MAC", mac);
         snprintf(text, sizeof text, "SN-%s%s%s", year, week, count);
         set(c, "lucamserial", text);
+        set(c, "IsCameraSerialProgrammed", "YES");
         reply(c, "OK");
     } else if (strncmp(cmd, "HARDVERSION_", 12) == 0) {
         set(c, "HardwareVersion", cmd + 12);

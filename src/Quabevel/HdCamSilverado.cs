@@ -46,7 +46,7 @@ namespace Quabevel
                     {
                         return false;
                     }
-                    if (cameraProgrammed.ToUpper() != "YES")
+                    if (cameraProgrammed.ToUpper() == "YES")
                     {
                         return true;
                     }

@@ -32,24 +32,24 @@ namespace Quabevel
                 {
                     Connect();
                 }
+                // The active sensor is saved so it can be put back once the sensors have been
+                // checked, however the check ends.
+                int currentImager = ActiveImager;
                 try
                 {
-                    // The active sensor is saved so it can be put back once all three sensors have
-                    // been checked.
-                    int currentImager = ActiveImager;
                     for (int i = 0; i < 3; i++)
                     {
                         // Sensors are numbered from 1 to 3, not from 0.
                         ActiveImager = i + 1;
                         string cameraSerial = CameraSerialNumber.ToUpper();
                         cameraProgrammed = GetParameter("IsCameraSerialProgrammed");
-                        // Any sensor reporting an invalid serial ends the check at once with
-                        // false.
+                        // Any sensor reporting an invalid serial, or a serial not programmed, ends
+                        // the check at once with false.
                         if (cameraSerial == "INVALID")
                         {
                             return false;
                         }
-                        if (cameraProgrammed.ToUpper() != "YES")
+                        if (cameraProgrammed.ToUpper() == "YES")
                         {
                             continue;
                         }
@@ -57,11 +57,11 @@ namespace Quabevel
                     }
                     // This line is reached only when none of the three sensors ended the loop
                     // early.
-                    ActiveImager = currentImager;
                     return true;
                 }
                 finally
                 {
+                    ActiveImager = currentImager;
                     if (!isAlreadyConnected)
                     {
                         Disconnect();

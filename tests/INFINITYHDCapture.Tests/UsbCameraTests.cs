@@ -42,7 +42,11 @@ namespace INFINITYHDCapture.Tests
 
                 camera.SetParameter("lucamserial", "SN-17051234");
                 Assert.Equal("17051234", camera.CameraSerialNumber);
+                camera.SetParameter("IsCameraSerialProgrammed", "YES");
                 Assert.True(camera.IsSerialNumberProgrammed);
+                camera.SetParameter("IsCameraSerialProgrammed", "NO");
+                Assert.False(camera.IsSerialNumberProgrammed);
+                camera.SetParameter("IsCameraSerialProgrammed", "YES");
                 camera.SetParameter("lucamserial", "INVALID");
                 Assert.Equal("INVALID", camera.CameraSerialNumber);
                 Assert.False(camera.IsSerialNumberProgrammed);
@@ -67,11 +71,17 @@ namespace INFINITYHDCapture.Tests
             camera.Connect();
             try
             {
-                camera.SetParameter("IsCameraSerialProgrammed", "NO");
+                camera.SetParameter("IsCameraSerialProgrammed", "YES");
                 camera.SetParameter("lucamserial", "SN-17051234");
                 Assert.Equal("SN-17051234", camera.CameraSerialNumber);
                 Assert.True(camera.IsSerialNumberProgrammed);
                 Assert.Equal(1, camera.ActiveImager);
+                // The first sensor ends the check; the caller's sensor is put back all the same.
+                camera.ActiveImager = 2;
+                camera.SetParameter("IsCameraSerialProgrammed", "NO");
+                Assert.False(camera.IsSerialNumberProgrammed);
+                Assert.Equal(2, camera.ActiveImager);
+                camera.SetParameter("IsCameraSerialProgrammed", "YES");
             }
             finally
             {
@@ -181,6 +191,7 @@ namespace INFINITYHDCapture.Tests
             Assert.Equal("NONE", camera.GetParameter("CSerialNumber"));
             Assert.Equal("00:0E:7F:00:00:01", camera.GetParameter("MAC"));
             Assert.Equal("17051234", camera.CameraSerialNumber);
+            Assert.True(camera.IsSerialNumberProgrammed);
             Assert.Equal("3", camera.GetParameter("HardwareVersion"));
 
             camera.ProgramCameraAndReconnectWithStatus(new[] { "00:0E:7F:00:00:02" }, "18061235", null);
