@@ -369,9 +369,7 @@ namespace Quabevel
             //look for and remove
             if (data.EndsWith("Date-Time Secs uS"))
             {
-                // The test is on a 17-character suffix but only 10 characters are cut, so the
-                // returned value keeps the first 7 characters of "Date-Time Secs uS".
-                data = data.Substring(0, data.Length - 10);
+                data = data.Substring(0, data.Length - "Date-Time Secs uS".Length);
             }
             return data.Trim();
         }

@@ -30,6 +30,8 @@ namespace INFINITYHDCapture.Tests
                 Assert.Equal("Exposure=42", camera.ExecuteCommand("GET:Exposure"));
                 Assert.Equal("42", camera.GetParameter("Exposure"));
                 Assert.Equal(42, camera.GetIntegerParameter("Exposure"));
+                camera.SetParameter("ModelFile", "model7.xml Date-Time Secs uS");
+                Assert.Equal("model7.xml", camera.GetParameter("ModelFile"));
                 camera.SetParameter("Lighting", "ON");
                 Assert.True(camera.GetBooleanParameter("Lighting"));
                 camera.SetParameter("Lighting", "on");
