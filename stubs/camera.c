@@ -64,7 +64,7 @@ void camera_init(camera *c)
     memset(c, 0, sizeof *c);
     for (size_t i = 0; i < sizeof defaults / sizeof defaults[0]; i++)
         set(c, defaults[i][0], defaults[i][1]);
-    c->regs[0] = 0x0105;                /* FPGA version 5, development type 1 */
+    c->regs[0][0] = 0x0105;             /* FPGA version 5, development type 1 */
     c->eeprom[0] = 192;                 /* programmed: marker 192, byte 4 set */
     c->eeprom[4] = 1;
     c->blocks = FLASH_BLOCKS;
@@ -175,7 +175,7 @@ static void send_xml_model(camera *c)
 
 static void command(camera *c, char *cmd)
 {
-    char text[1024], *eq;
+    char text[1024], *eq, type[2];
     int a, b;
     long len, sum;
 
@@ -193,11 +193,11 @@ static void command(camera *c, char *cmd)
         *eq = 0;
         set(c, cmd + 4, eq + 1);
         reply(c, "OK");
-    } else if (sscanf(cmd, "RW:%d:%d", &a, &b) == 2 && a >= 0 && a < 1024) {
-        c->regs[a] = b;
+    } else if (sscanf(cmd, "RW:%d:%d:%1[FISE]", &a, &b, type) == 3 && a >= 0 && a < 1024) {
+        c->regs[strchr("FISE", type[0]) - "FISE"][a] = b;
         reply(c, "OK");
-    } else if (sscanf(cmd, "RR:%*1[FISE]:%d", &a) == 1 && a >= 0 && a < 1024) {
-        reply(c, "%d", c->regs[a]);
+    } else if (sscanf(cmd, "RR:%1[FISE]:%d", type, &a) == 2 && a >= 0 && a < 1024) {
+        reply(c, "%d", c->regs[strchr("FISE", type[0]) - "FISE"][a]);
     } else if (strcmp(cmd, "VERSION") == 0) {
         version_text(c, text, sizeof text);
         reply(c, "%s", text);

@@ -12,7 +12,7 @@ typedef struct camera {
     char names[CAMERA_MAX_PARAMS][32];
     char values[CAMERA_MAX_PARAMS][256];
     int nparams;
-    int regs[1024];
+    int regs[4][1024];                  /* register spaces F, I, S and E */
     unsigned char eeprom[256];
     unsigned char *flash;               /* blocks * block_size bytes */
     int blocks, block_size;

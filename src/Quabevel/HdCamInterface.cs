@@ -83,8 +83,8 @@ namespace Quabevel
         private HdCamInternalProperties.Camera _serializedXmlModel;
         private Size _rawResolution;
         /// <summary>
-        /// These are the one-letter register type codes. SetRegister does not use them and always
-        /// sends the RW form.
+        /// These are the one-letter register type codes that name the register space of a
+        /// register command.
         /// </summary>
         Dictionary<registerType, string> cmdRegTypes = new Dictionary<registerType, string>()
         {
@@ -350,7 +350,7 @@ namespace Quabevel
 
         public override void SetRegister(registerType type, int register, int value)
         {
-            ExecuteCommand(string.Format("RW:{0}:{1}:0", register, value));
+            ExecuteCommand(string.Format("RW:{0}:{1}:{2}", register, value, cmdRegTypes[type]));
         }
 
         public override string GetParameter(string parameter)

@@ -58,6 +58,10 @@ namespace INFINITYHDCapture.Tests
                 Assert.False(camera.IsProductionHW());
                 camera.SetRegister(registerType.FPGA, 0, 0x0205);
                 Assert.True(camera.IsProductionHW());
+                // Each register type is a space of its own.
+                camera.SetRegister(registerType.I2C, 0, 7);
+                Assert.Equal(7, camera.GetRegister(registerType.I2C, 0));
+                Assert.Equal(0x0205, camera.GetRegister(registerType.FPGA, 0));
             }
             finally
             {
