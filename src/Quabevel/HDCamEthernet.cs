@@ -59,7 +59,7 @@ namespace Quabevel
         /// </summary>
         private static bool WaitForNetwork(string ip_addr, double timeout_sec, BackgroundWorker bgw)
         {
-            Ping png = new Ping();
+            using Ping png = new Ping();
             DateTime start = DateTime.Now;
 
             while(true)

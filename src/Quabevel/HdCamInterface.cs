@@ -185,9 +185,10 @@ namespace Quabevel
         public override void OnConnect()
         {
             Flash = new HdCamFlash(this);
-            // The cached XML model is cleared on every connect, because a different camera may now
-            // be attached.
+            // The cached XML model and raw resolution are cleared on every connect, because a
+            // different camera may now be attached.
             _serializedXmlModel = null;
+            _rawResolution = Size.Empty;
             base.OnConnect();
         }
 
@@ -332,8 +333,8 @@ namespace Quabevel
         {
             get
             {
-                // Size.Empty marks "not yet read"; the width and height are queried once and
-                // cached.
+                // Size.Empty marks "not yet read"; the width and height are queried once per
+                // connection and cached.
                 if (_rawResolution == Size.Empty)
                     _rawResolution = new Size(GetIntegerParameter("FullWidth"), GetIntegerParameter("FullHeight"));
                 return _rawResolution;

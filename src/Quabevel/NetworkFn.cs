@@ -50,7 +50,7 @@ namespace Quabevel
         /// <param name="timeout"> how long to keep trying, in seconds. </param>
         public static bool WaitForCameraPing(string addr, int timeout)
         {
-            Ping p = new Ping();
+            using Ping p = new Ping();
             DateTime start = DateTime.Now;
             do
             {
@@ -79,7 +79,7 @@ namespace Quabevel
 
                 if (re != null)
                 {
-                    HttpWebResponse r1 = (HttpWebResponse)re.EndGetResponse(r);
+                    using HttpWebResponse r1 = (HttpWebResponse)re.EndGetResponse(r);
 
                     // Only a 302 answer has its body read; any other status is just closed.
                     if ((int)r1.StatusCode == (int)302)
