@@ -13,7 +13,7 @@ class ProgressRegistry
             return 0;
 
         // A missing key gives 0, the same result as an empty name.
-        RegistryKey key = Registry.LocalMachine.OpenSubKey(ResourceStrings.GetString(5901));
+        using RegistryKey key = Registry.LocalMachine.OpenSubKey(ResourceStrings.GetString(5901));
         if (key == null)
             return 0;
 
@@ -43,7 +43,10 @@ class ProgressRegistry
         if (key == null)
             key = Registry.LocalMachine.CreateSubKey(ResourceStrings.GetString(5901));
         if (key != null)
+        {
             key.SetValue(valueName, value.ToString(ResourceStrings.GetString(5937)), RegistryValueKind.String);
+            key.Close();
+        }
         System.Diagnostics.Debug.WriteLine(string.Format(ResourceStrings.GetString(5940), valueName, value));
 
     }

@@ -561,8 +561,7 @@ namespace INFINITYHDCapture
         {
             try
             {
-                Microsoft.Win32.RegistryKey currentLocation;
-                currentLocation = Registry.LocalMachine.OpenSubKey(ResourceStrings.GetString(1357));
+                using Microsoft.Win32.RegistryKey currentLocation = Registry.LocalMachine.OpenSubKey(ResourceStrings.GetString(1357));
                 // OpenSubKey returns null when the key is missing; the NullReferenceException that
                 // follows is swallowed and the defaults stay.
                 object val = currentLocation.GetValue(ResourceStrings.GetString(1406));
@@ -691,6 +690,7 @@ namespace INFINITYHDCapture
                 {
                     this.m_btnCapture.Enabled = true;
                     this.m_btnConnect.Enabled = true;
+                    this.m_trackBarExpControl.Enabled = true;
                     this.checkBox1.Enabled = true;
                     this.p_grabbing = false;
                     this.m_progressBar.Visible = false;
@@ -730,6 +730,7 @@ namespace INFINITYHDCapture
                 {
                     this.m_btnGrab.Enabled = true;
                     this.m_btnConnect.Enabled = true;
+                    this.m_trackBarExpControl.Enabled = true;
                     this.checkBox1.Enabled = true;
                     this.p_capturing = false;
                     this.m_progressBar.Visible = false;
@@ -977,8 +978,10 @@ namespace INFINITYHDCapture
 
         void grabber_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
-            this.statusStrip1.Items[0].Text = this.txtFilePath.Text + this.txtFileName.Text + this.m_sZeroPadding + this.m_sStartNumber + this.m_sImageFormats;
-            this.m_ToolTip.SetToolTip(this.statusStrip1, this.txtFilePath.Text + this.txtFileName.Text + this.m_sZeroPadding + this.m_sStartNumber + this.m_sImageFormats);
+            // Names the number save_image wrote, which is past the start number when files with
+            // the start number already exist.
+            this.statusStrip1.Items[0].Text = this.txtFilePath.Text + this.txtFileName.Text + this.m_sZeroPadding + this.m_iCurrentNumber + this.m_sImageFormats;
+            this.m_ToolTip.SetToolTip(this.statusStrip1, this.txtFilePath.Text + this.txtFileName.Text + this.m_sZeroPadding + this.m_iCurrentNumber + this.m_sImageFormats);
         }
 
         /// <summary>
@@ -1046,22 +1049,35 @@ namespace INFINITYHDCapture
         void grabber(object sender, DoWorkEventArgs e)
         {
             // Runs on a worker thread like capture; the grabbed BMP is saved under the next number.
-            using (MemoryStream ms = new MemoryStream(this.m_camera.GetImage(HdCamImageFormat.BMP)))
-            using (Bitmap bm = new Bitmap(ms))
+            // The flag is cleared and the controls given back even when the camera fails.
+            try
             {
-                save_image(bm);
+                using (MemoryStream ms = new MemoryStream(this.m_camera.GetImage(HdCamImageFormat.BMP)))
+                using (Bitmap bm = new Bitmap(ms))
+                {
+                    save_image(bm);
+                }
             }
-            this.p_grabbing = false;
-            this.bw_grab.ReportProgress(100);
+            finally
+            {
+                this.p_grabbing = false;
+                this.bw_grab.ReportProgress(100);
+            }
         }
 
         void capture(object sender, DoWorkEventArgs e)
         {
             // Runs on a worker thread; the camera command is issued there so the UI stays
-            // responsive.
-            this.m_camera.ExecuteCommand(ResourceStrings.GetString(1671));
-            this.p_capturing = false;
-            this.bw_capture.ReportProgress(100);
+            // responsive. The flag is cleared and the controls given back even when it fails.
+            try
+            {
+                this.m_camera.ExecuteCommand(ResourceStrings.GetString(1671));
+            }
+            finally
+            {
+                this.p_capturing = false;
+                this.bw_capture.ReportProgress(100);
+            }
         }
 
         void capture_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -1108,10 +1124,9 @@ namespace INFINITYHDCapture
                 this.m_sSettings = this.txtFilePath.Text + ResourceStrings.GetString(622) + this.txtFileName.Text + ResourceStrings.GetString(622)
                     + m_numUpDownFrameCount.Value + ResourceStrings.GetString(622) + m_numUpDownSequenceCount.Value + ResourceStrings.GetString(622)
                     + this.m_sImageFormats + ResourceStrings.GetString(622) + this.checkBox1.Checked;
-                Microsoft.Win32.RegistryKey currentLocation;
                 // Writing under LocalMachine can fail without sufficient rights; the failure is
                 // reported and settings are not kept.
-                currentLocation = Registry.LocalMachine.CreateSubKey(ResourceStrings.GetString(1357));
+                using Microsoft.Win32.RegistryKey currentLocation = Registry.LocalMachine.CreateSubKey(ResourceStrings.GetString(1357));
                 currentLocation.SetValue(ResourceStrings.GetString(1406), this.m_sSettings);
             }
             catch
