@@ -8,7 +8,6 @@ class ProgressRegistry
 
     public static double ReadProgress(string name, int index)
     {
-        string valueName;
         if (name==null || name.Length == 0)
             return 0;
 
@@ -17,18 +16,17 @@ class ProgressRegistry
         if (key == null)
             return 0;
 
-        valueName = name + ResourceStrings.GetString(5935) + index;
+        string valueName = name + ResourceStrings.GetString(5935) + index;
         return double.Parse((string)key.GetValue(valueName, ResourceStrings.GetString(639)));
     }
 
     public static void WriteProgress(string name, int index, double average, double sample)
     {
-        string valueName;
         if (name == null || name.Length == 0)
             return;
 
         RegistryKey key = Registry.LocalMachine.OpenSubKey(ResourceStrings.GetString(5901), true);
-        valueName = name + ResourceStrings.GetString(5935) + index;
+        string valueName = name + ResourceStrings.GetString(5935) + index;
 
         double value;
         // An average of exactly zero counts as no earlier measurement, so the first sample is

@@ -161,7 +161,7 @@ namespace Quabevel
             catch (Exception e)
             {
                 // The inner exception is not kept; only its message is appended to the text.
-                throw new Exception(String.Format("The Ethernet read function is unable to receive packets from the camera . Please check whether the ethernet cable is connected." + e.Message));
+                throw new Exception("The Ethernet read function is unable to receive packets from the camera . Please check whether the ethernet cable is connected." + e.Message);
             }
         }
         protected override int write(byte[] buffer, int offset, int length)

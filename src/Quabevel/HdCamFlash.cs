@@ -172,12 +172,11 @@ namespace Quabevel
         public byte[,][] GetFPN(int n, int nBanks, int[] blocks, int blockCount, int size)
         {
             byte[,][] fpn = null;
-            int[] blockList = blocks;
             byte[][] blockData;
             uint[] blockMagic;
 
             // Read all blocks
-            getMagicNumber(blockList, out blockData, out blockMagic);
+            getMagicNumber(blocks, out blockData, out blockMagic);
             // A cached block with a different length would make every offset and block-count
             // calculation wrong. A block size of 0 skips this check.
             if (FlashBlockSize > 0 && blockData[0].Length != FlashBlockSize)
@@ -196,7 +195,7 @@ namespace Quabevel
                     // New format: two bytes per pixel (one per bank) plus a 16-byte header. For
                     // example, size 1000 gives length 2016, which is 4 blocks of 512 (rounded up).
                     int length = size * 2 + 8 * 2;
-                    int calcBlockCount = (int)(((length) + FlashBlockSize - 1) / FlashBlockSize);
+                    int calcBlockCount = (length + FlashBlockSize - 1) / FlashBlockSize;
                     if (calcBlockCount != blockCount)
                         throw new Exception(String.Format(Strings.BlockCountMismatchErrorException, calcBlockCount, blockCount));
                 }
@@ -211,12 +210,12 @@ namespace Quabevel
                     int count = BulkCopy(buffer, 0, blockData[m], 16);
                     byte[] block = blockData[m];
                     int k = 16 + count;
-                    int currentFlashBlock = blockList[m];
+                    int currentFlashBlock = blocks[m];
                     // Each channel's data starts at offset 16 of its header block and continues
                     // into the blocks that follow it, until size*2 bytes are gathered. For
                     // example, with size 1000 and a 512-byte block, 496 bytes come from the header
                     // block and 504 from the next two blocks.
-                    for (int blockIndex = 0; count < bufferLength; blockIndex++)
+                    while (count < bufferLength)
                     {
                         block = getFlashBlock(++currentFlashBlock);
                         k = BulkCopy(buffer, count, block, 0, bufferLength - count);
@@ -254,7 +253,7 @@ namespace Quabevel
                     // 0x529 format: one byte per pixel plus a 16-byte allowance for the header.
                     // The data itself starts at offset 12.
                     int length = size + 4 * 4;
-                    int calcBlockCount = (int)(((length) + FlashBlockSize - 1) / FlashBlockSize);
+                    int calcBlockCount = (length + FlashBlockSize - 1) / FlashBlockSize;
                     if (calcBlockCount != blockCount)
                         throw new Exception(String.Format(Strings.BlockCountMismatchErrorException, calcBlockCount, blockCount));
                 }
@@ -288,7 +287,7 @@ namespace Quabevel
                 {
                     // 0x418 uses the same size check as 0x529, but its data starts at offset 8.
                     int length = size + 4 * 4;
-                    int calcBlockCount = (int)(((length) + FlashBlockSize - 1) / FlashBlockSize);
+                    int calcBlockCount = (length + FlashBlockSize - 1) / FlashBlockSize;
                     if (calcBlockCount != blockCount)
                         throw new Exception(String.Format(Strings.BlockCountMismatchErrorException, calcBlockCount, blockCount));
                 }
@@ -422,12 +421,11 @@ namespace Quabevel
         public void UpdateFpn(int n, int[] blocks, int blockCount, int size, int imagerIndex, int tempIndex, byte[] fpn, float temperature)
         {
             // Get the important info from the old calibration block(s)
-            int[] blockList = blocks;
             byte[][] blockData;
             uint[] blockMagic;
 
             // Read all blocks
-            getMagicNumber(blockList, out blockData, out blockMagic);
+            getMagicNumber(blocks, out blockData, out blockMagic);
             if (FlashBlockSize > 0 && blockData[0].Length != FlashBlockSize)
                 throw new Exception(String.Format(Strings.ErrorBlockSizeMismatchException, blockData[0].Length, FlashBlockSize));
 
@@ -441,7 +439,7 @@ namespace Quabevel
                 // This is the same block-count formula as the new-format read. Note that it runs
                 // before the format is known.
                 int length = size * 2 + 8 * 2;
-                int calcBlockCount = (int)(((length) + FlashBlockSize - 1) / FlashBlockSize);
+                int calcBlockCount = (length + FlashBlockSize - 1) / FlashBlockSize;
                 if (calcBlockCount != blockCount)
                     throw new Exception(String.Format(Strings.BlockCountMismatchErrorException, calcBlockCount, blockCount));
             }
@@ -608,9 +606,8 @@ namespace Quabevel
                     byte[] signatureBytes = Conversions.ToBytes(Strings.FlashSignature);
                     Array.Copy(modelBytes, 0, headerBytes, 32, modelBytes.Length);
                     Array.Copy(signatureBytes, headerBytes, signatureBytes.Length);
-                    int j = 0;
                     file.Write(headerBytes, 0, headerBytes.Length);
-                    for (; j < FlashBlockCount; j++)
+                    for (int j = 0; j < FlashBlockCount; j++)
                         file.Write(FlashCache[j], 0, FlashBlockSize);
                 }
             }
@@ -637,9 +634,7 @@ namespace Quabevel
 
         public byte[][] ReadFromFile(string file, string cameraModel)
         {
-            #pragma warning disable 168
             using (FileStream f = File.Open(file, FileMode.Open))
-            #pragma warning restore 168
             {
                 FileInfo fileInfo = new FileInfo(file);
                 // The file size must be exactly the header plus the whole flash. This catches a

@@ -204,7 +204,7 @@ namespace Quabevel
 
             try
             {
-                return VersionString.Contains("HD GigE Camera Version"); ;
+                return VersionString.Contains("HD GigE Camera Version");
             }
             finally
             {
@@ -308,11 +308,10 @@ namespace Quabevel
         {
             get
             {
-                int startIndex;
                 string data = VersionString;
                 const string marker = "HD GigE Camera Version";
                 // The version runs from the end of the marker to the next colon and is trimmed.
-                startIndex = data.IndexOf(marker) + marker.Length;
+                int startIndex = data.IndexOf(marker) + marker.Length;
                 int endIndex = data.IndexOf(":", startIndex);
                 return data.Substring(startIndex, endIndex - startIndex).Trim();
             }
@@ -433,7 +432,7 @@ namespace Quabevel
                     // percentage when expectedDuration is in seconds: 5000 ms against 10 s gives
                     // 50. When expectedDuration is 0 the division gives infinity or NaN, and the
                     // cast to int does not give a meaningful percent.
-                    bgw.ReportProgress((int)(elapsed.TotalMilliseconds / (double)expectedDuration / 10));
+                    bgw.ReportProgress((int)(elapsed.TotalMilliseconds / expectedDuration / 10));
                 }
             }
 
@@ -453,7 +452,7 @@ namespace Quabevel
 
         private string internalGetResponse(BackgroundWorker bgw, double expectedDuration)
         {
-            StringBuilder textResponse = new StringBuilder(); ;
+            StringBuilder textResponse = new StringBuilder();
             DateTime startTime = DateTime.Now;
 
             //NOTE: Calling readLine() instead of readAll() here because relying on the 
@@ -618,7 +617,7 @@ namespace Quabevel
                 {
                     // A percentage is reported only when it rises, so repeated writes inside the
                     // same whole percent do not flood the progress dialog.
-                    int perc = (int)((double)offset / (double)outBuffer.Length * 100);
+                    int perc = (int)((double)offset / outBuffer.Length * 100);
 
                     if (perc > lastPerc)
                         bgw.ReportProgress(perc);
@@ -661,10 +660,9 @@ namespace Quabevel
             TimeSpan timeout = new TimeSpan(TimeSpan.TicksPerSecond * 20);
             while (offset < inBuffer.Length)
             {
-                int r = 0;
                 //read the rest of the block
                 int count = inBuffer.Length - offset;
-                r = read(inBuffer, offset, (buflen > count ? count : buflen));
+                int r = read(inBuffer, offset, (buflen > count ? count : buflen));
 
                 // The first read waits for the camera up to 20 s. Once data arrives the idle
                 // timeout drops to 2 s, and every non-empty read restarts that clock.
@@ -682,7 +680,7 @@ namespace Quabevel
 
                 if (bgw != null)
                 {
-                    int perc = (int)((double)offset / (double)inBuffer.Length * 100);
+                    int perc = (int)((double)offset / inBuffer.Length * 100);
 
                     if (perc > lastPerc)
                         bgw.ReportProgress(perc);
@@ -753,8 +751,7 @@ namespace Quabevel
             // the first 0x16 (22) bytes are skipped: they are left out of the checksum, the
             // announced length and the transfer.
             int blobLen = BitConverter.ToInt32(uploadBlob, i);
-            const int comparison = -1;
-            if (blobLen != comparison)
+            if (blobLen != -1)
                 i += 0x16;
 
             int checksum = 0;
@@ -907,7 +904,7 @@ namespace Quabevel
         {
             // The upper byte of FPGA register 0 is the type field (Version_TypeMask), and values
             // of 2 or more count as production hardware.
-            return GetRegister(registerType.FPGA, 0) >> 8 >= 2;
+            return GetRegister(registerType.FPGA, FpgaRegisters.Version) >> 8 >= 2;
         }
 
         public string PixelCorrection(int n)
@@ -925,11 +922,10 @@ namespace Quabevel
             //NAND flash status: Pages: 4096: Erase Blocks: 1024: Page Size: 4096:
             //OutOfRange Pixels: 0: EEProm IDNT not Verified, (W,8): 0FD22BBE: Tev: 41: Tref: 100: iB: 0: NUC: 0: 's: 0: 1080p: 0: HI: 1: EF: 0: Tint: 983A: Thead: 9812: ISRC: E7C: Vcas: 0: Trigger Mode, Software, Diagnostic Mode: 0: Master: 0: Triggered: 0: Loopbacks: 0: Jumbos: 0 : Large Resends :0
 
-            Match m;
             string resp = ExecuteCommand("VERSION"); //get firmware version
 
             //Version Data: ... {More Data} NAND flash status: Pages: 4096: erase Blocks: 1024: ... {More data}
-            m = Regex.Match(resp, @"NAND flash status: Pages: (\d*): Erase Blocks: (\d*):"); //>version 5.1.13 flash blocks
+            Match m = Regex.Match(resp, @"NAND flash status: Pages: (\d*): Erase Blocks: (\d*):"); //>version 5.1.13 flash blocks
 
             if (!m.Success)
                 throw new Exception("Didn't contain flash info for query");
@@ -947,11 +943,10 @@ namespace Quabevel
             //NAND flash status: Pages: 4096: Erase Blocks: 1024: Page Size: 4096:
             //OutOfRange Pixels: 0: EEProm IDNT not Verified, (W,8): 0FD22BBE: Tev: 41: Tref: 100: iB: 0: NUC: 0: 's: 0: 1080p: 0: HI: 1: EF: 0: Tint: 983A: Thead: 9812: ISRC: E7C: Vcas: 0: Trigger Mode, Software, Diagnostic Mode: 0: Master: 0: Triggered: 0: Loopbacks: 0: Jumbos: 0 : Large Resends :0
 
-            Match m;
             string resp = ExecuteCommand("VERSION"); //get firmware version
 
             //Version Data: ... {More Data} NAND flash status: ... {More data} Page Size: 4096: ... {More data}
-            m = Regex.Match(resp, @"NAND flash status: Pages: (\d*): Erase Blocks: (\d*): Page Size: (\d*):"); //>version 5.1.13 flash block page sizes
+            Match m = Regex.Match(resp, @"NAND flash status: Pages: (\d*): Erase Blocks: (\d*): Page Size: (\d*):"); //>version 5.1.13 flash block page sizes
 
             if (!m.Success)
                 throw new Exception("Didn't contain flash info for query");
@@ -961,7 +956,7 @@ namespace Quabevel
 
         public void UpgradeWithProgressAndReconnect(string filename)
         {
-            BackgroundProgressForm progressForm = new BackgroundProgressForm("Loading... " + GetModelId().ToString(), "Loading...");
+            BackgroundProgressForm progressForm = new BackgroundProgressForm("Loading... " + GetModelId(), "Loading...");
             progressForm.AddStep(new DoWorkEventHandler(bgwUpgradeDoWork), filename, "Transfer", 20);
             // The filename passed to this step is ignored by its handler, which only resets the
             // camera and disconnects.
@@ -975,7 +970,7 @@ namespace Quabevel
 
         public void UpgradeWithProgressNoReset(string filename)
         {
-            BackgroundProgressForm progressForm = new BackgroundProgressForm("Loading... " + GetModelId().ToString(), "Loading...");
+            BackgroundProgressForm progressForm = new BackgroundProgressForm("Loading... " + GetModelId(), "Loading...");
             progressForm.AddStep(new DoWorkEventHandler(bgwUpgradeDoWork), filename, "Transfer", 20);
             progressForm.AddStep(new DoWorkEventHandler(bgwUpgradeCameraDoWork), filename, "Reset Camera", 5);
 
@@ -1073,7 +1068,7 @@ namespace Quabevel
 
         public byte[] GetImageWithProgress(HdCamImageFormat fmt)
         {
-            BackgroundProgressForm progressForm = new BackgroundProgressForm(string.Format("Requesting {0} from {1} camera...", fmt.ToString(), GetModelId().ToString()), "Requesting...");
+            BackgroundProgressForm progressForm = new BackgroundProgressForm(string.Format("Requesting {0} from {1} camera...", fmt, GetModelId()), "Requesting...");
             // Step 0 sends the request and leaves the byte length the camera announces. Step 1
             // reads that step's result as an int and pulls exactly that many bytes.
             progressForm.AddStep(new DoWorkEventHandler(bgwImageTransferDoWork), fmt, "Upload", 10);

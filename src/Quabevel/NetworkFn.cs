@@ -37,7 +37,7 @@ namespace Quabevel
                 foreach (UnicastIPAddressInformation info in adapter.GetIPProperties().UnicastAddresses)
                 {
                     if (info.Address.ToString().StartsWith(n))
-                        return adapter.GetPhysicalAddress().ToString(); ;
+                        return adapter.GetPhysicalAddress().ToString();
                 }
             }
             return null;
@@ -82,7 +82,7 @@ namespace Quabevel
                     using HttpWebResponse r1 = (HttpWebResponse)re.EndGetResponse(r);
 
                     // Only a 302 answer has its body read; any other status is just closed.
-                    if ((int)r1.StatusCode == (int)302)
+                    if (r1.StatusCode == HttpStatusCode.Found)
                     {
                         // A missing Content-Length gives -1 here and throws, which the catch below
                         // reports.

@@ -80,12 +80,9 @@ namespace Quabevel.GUI
       /// <param name="args">object the <see cref="DoWorkEventHandler"/> method will receive</param>
       public void AddStep(DoWorkEventHandler method, object args, string description, double guess) {
 
-         double guess0 = guess;
-         double guess2 = 0;
-
          // Zero or negative guesses are refused because the overall bar divides by the sum of
          // elapsed and guessed time.
-         if (guess0 <= guess2) {
+         if (guess <= 0) {
             throw new ArgumentException("Guess value must be greater than zero seconds");
          }
 
@@ -194,10 +191,7 @@ namespace Quabevel.GUI
          // handler.
          worker.DoWork -= step.Handler;
 
-         TimeSpan delta = (DateTime.Now - pw_started);
-         double seconds = delta.TotalSeconds;
-
-         step.ElapsedSeconds = seconds;
+         step.ElapsedSeconds = (DateTime.Now - pw_started).TotalSeconds;
 
          // e.Result throws for a step that threw or was cancelled; a thrown exception becomes
          // the step's output, as if the step had returned it.
@@ -223,7 +217,7 @@ namespace Quabevel.GUI
 
          // A step signals failure by returning an Exception as its result; that result is exposed
          // through Result.
-         if (step.Output != null  &&  step.Output is Exception) {
+         if (step.Output is Exception) {
             DialogResult = DialogResult.Abort;
             Result = step.Output;
             Close();

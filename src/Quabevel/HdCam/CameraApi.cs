@@ -127,7 +127,7 @@ namespace Quabevel.HdCam
             DateTime started =  DateTime.Now;
             // One tick is 100ns, so 10,000,000 ticks is one second; e.g. timeout 3 gives
             // 30,000,000 ticks.
-            TimeSpan block = new TimeSpan((long)timeout * 10000000);
+            TimeSpan block = new TimeSpan(timeout * TimeSpan.TicksPerSecond);
             while(true) {
                int data;
 
