@@ -59,15 +59,15 @@ namespace Quabevel
         /// </summary>
         private static bool WaitForNetwork(string ip_addr, double timeout_sec, BackgroundWorker bgw)
         {
-            using Ping png = new Ping();
+            using Ping ping = new Ping();
             DateTime start = DateTime.Now;
 
             while(true)
             {
                 // Each ping waits up to 500 ms, so a fast failure reply can make this loop spin
                 // quickly until the timeout is reached.
-                PingReply rply = png.Send(ip_addr, 500);
-                if (rply.Status == IPStatus.Success)
+                PingReply reply = ping.Send(ip_addr, 500);
+                if (reply.Status == IPStatus.Success)
                     return true;
                 
                 TimeSpan d = DateTime.Now - start;

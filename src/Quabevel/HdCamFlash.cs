@@ -645,9 +645,9 @@ namespace Quabevel
                 f.Read(headerBytes, 0, headerBytes.Length);
                 // Only 16 bytes at offset 32 are compared. A model name longer than that written
                 // by WriteFlashFile would not match here.
-                string hash = Conversions.ToString(headerBytes, 32, 16);
-                if (hash != cameraModel)
-                    throw new Exception(String.Format(Strings.ErrorFlashHashInvalidExModelMismatchException, hash, cameraModel));
+                string fileModel = Conversions.ToString(headerBytes, 32, 16);
+                if (fileModel != cameraModel)
+                    throw new Exception(String.Format(Strings.ErrorFlashHashInvalidExModelMismatchException, fileModel, cameraModel));
                 for (int i = 0; i < FlashBlockCount; i++)
                 {
                     FlashCache[i] = new byte[FlashBlockSize];

@@ -996,23 +996,23 @@ namespace Quabevel
 
         public byte[] GetImageAverageRawWithProgress(int n)
         {
-            ushort[] cummulative = null;
+            ushort[] cumulative = null;
             for (int i = 0; i < n; i++)
             {
                 byte[] image = GetImageWithProgress(HdCamImageFormat.RAW);
 
-                if (cummulative == null)
-                    cummulative = new ushort[image.Length];
+                if (cumulative == null)
+                    cumulative = new ushort[image.Length];
 
                 for (int c = 0; c < image.Length; c++)
-                    cummulative[c] += image[c];
+                    cumulative[c] += image[c];
             }
 
             // Every frame is assumed to be as long as the first; a longer later frame runs past
-            // the end of cummulative and throws.
-            byte[] results = new byte[cummulative.Length];
+            // the end of cumulative and throws.
+            byte[] results = new byte[cumulative.Length];
             for (int i = 0; i < results.Length; i++)
-                results[i] = (byte)(cummulative[i] / n);
+                results[i] = (byte)(cumulative[i] / n);
 
             return results;
         }

@@ -34,10 +34,10 @@ namespace Quabevel
             int index = 0;
             for (int y = roi.Y; y < roi.Y + roi.Height; ++y)
             {
-                int index1 = width * y;
+                int rowStart = width * y;
                 for (int x = roi.X; x < roi.X + roi.Width; ++x)
                 {
-                    sum[index++] += image[index1 + x];
+                    sum[index++] += image[rowStart + x];
                 }
             }
         }

@@ -75,30 +75,30 @@ namespace Quabevel
             {
                 // The request is passed as the callback state so the response can be ended and
                 // closed here.
-                HttpWebRequest re = (HttpWebRequest)r.AsyncState;
+                HttpWebRequest request = (HttpWebRequest)r.AsyncState;
 
-                if (re != null)
+                if (request != null)
                 {
-                    using HttpWebResponse r1 = (HttpWebResponse)re.EndGetResponse(r);
+                    using HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(r);
 
                     // Only a 302 answer has its body read; any other status is just closed.
-                    if (r1.StatusCode == HttpStatusCode.Found)
+                    if (response.StatusCode == HttpStatusCode.Found)
                     {
                         // A missing Content-Length gives -1 here and throws, which the catch below
                         // reports.
-                        byte[] bf = new byte[r1.ContentLength];
+                        byte[] body = new byte[response.ContentLength];
 
-                        System.IO.Stream responseStream = r1.GetResponseStream();
-                        responseStream.Read(bf, 0, bf.Length);
+                        System.IO.Stream responseStream = response.GetResponseStream();
+                        responseStream.Read(body, 0, body.Length);
 
-                        string s = System.Text.Encoding.UTF8.GetString(bf);
+                        string s = System.Text.Encoding.UTF8.GetString(body);
                     }
-                    r1.Close();
+                    response.Close();
                 }
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                System.Diagnostics.Debug.WriteLine(e1.Message);
+                System.Diagnostics.Debug.WriteLine(ex.Message);
             }
         }
 
@@ -167,11 +167,11 @@ namespace Quabevel
                 int fourth = Convert.ToInt32(parts[5], 16);
                 return "169.254." + third.ToString() + "." + fourth.ToString();
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
                 // Bad hex in the last two octets is rethrown with the offending address in the
                 // message; the first four octets are never parsed.
-                throw new Exception("Invalid MAC address " + mac + ": " + e1.Message);
+                throw new Exception("Invalid MAC address " + mac + ": " + ex.Message);
             }
         }
 

@@ -54,8 +54,8 @@ namespace Quabevel
         {
             // Doubled braces survive the first Format, so format "F2" yields "({0:F2}, {1:F2})",
             // which then formats both bounds.
-            string v1 = String.Format("({{0:{0}}}, {{1:{0}}})", format);
-            return String.Format(v1, Min, Max);
+            string pattern = String.Format("({{0:{0}}}, {{1:{0}}})", format);
+            return String.Format(pattern, Min, Max);
         }
     }
 }

@@ -238,11 +238,11 @@ namespace Quabevel.GUI
 
          pw_actualLength+=step.ElapsedSeconds;
          double guesses = 0;
-         foreach (ProgressStep steps in pw_steps) {
+         foreach (ProgressStep other in pw_steps) {
             // Only steps not yet run add to the remaining time, using saved duration if known,
             // else the guess.
-            if (steps.ElapsedSeconds == 0) {
-               guesses += steps.Duration > 0 ? steps.Duration : steps.EstimatedDuration;
+            if (other.ElapsedSeconds == 0) {
+               guesses += other.Duration > 0 ? other.Duration : other.EstimatedDuration;
             }
          }
 

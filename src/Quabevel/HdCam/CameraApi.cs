@@ -129,9 +129,9 @@ namespace Quabevel.HdCam
             // 30,000,000 ticks.
             TimeSpan block = new TimeSpan(timeout * TimeSpan.TicksPerSecond);
             while(true) {
-               int data;
+               int type;
 
-               int amount = HdCamNative.HdCamReadFromDevice(out data, handle,
+               int amount = HdCamNative.HdCamReadFromDevice(out type, handle,
                   out sensor, buffer, buffer.Length);
 
                // Positive is data, negative an error, zero means nothing yet, so it sleeps 100ms
