@@ -30,23 +30,23 @@ namespace INFINITYHDCapture
         /// </summary>
         private System.Windows.Forms.Label m_lblExposure;
         private System.Windows.Forms.Label m_lblExpControl;
-        private System.Windows.Forms.GroupBox groupBox4; //exposure group
-        private System.Windows.Forms.GroupBox groupBox1; //output group (file settings)
-        private System.Windows.Forms.ComboBox cbColor;
+        private System.Windows.Forms.GroupBox grpExposure;
+        private System.Windows.Forms.GroupBox grpOutput;
+        private System.Windows.Forms.ComboBox cbFormat;
         private System.Windows.Forms.Label lblFormat;
         private System.Windows.Forms.Label lblDigits;
         private System.Windows.Forms.Label lblStartNumber;
-        private System.Windows.Forms.NumericUpDown m_numUpDownFrameCount;
-        private System.Windows.Forms.NumericUpDown m_numUpDownSequenceCount;
+        private System.Windows.Forms.NumericUpDown m_numUpDownStartNumber;
+        private System.Windows.Forms.NumericUpDown m_numUpDownDigits;
         private System.Windows.Forms.Label lblUpdatedPath;
         private System.Windows.Forms.Label label8;
         private System.Windows.Forms.Label label6;
         private System.Windows.Forms.TextBox txtFileName;
         private System.Windows.Forms.Label label11;
-        private System.Windows.Forms.Button button4;
+        private System.Windows.Forms.Button btnBrowse;
         private System.Windows.Forms.TextBox txtFilePath;
         private System.Windows.Forms.RadioButton rbWidthMarker;
-        private System.Windows.Forms.CheckBox checkBox1;
+        private System.Windows.Forms.CheckBox chkLighting;
         private System.ComponentModel.BackgroundWorker bw_lighting;
         #endregion
 
@@ -87,7 +87,7 @@ namespace INFINITYHDCapture
         /// <summary>
         /// True when the last save failed, so the start number is not advanced.
         /// </summary>
-        private bool changestuff;
+        private bool lastSaveFailed;
         private string m_sSettings;
         /// <summary>
         /// Selected format text, appended to file names and matched in save_image.

@@ -24,7 +24,7 @@ namespace INFINITYHDCapture
         /// </summary>
         public MainWindow()
         {
-            // Camera index is 1-based; the constructor and check_minidial only connect when it
+            // Camera index is 1-based; the constructor and connectCamera only connect when it
             // lies between 1 and the number of devices found.
             this.m_iCamDesired = 1;
             this.m_sZeroPadding = "";
@@ -48,8 +48,8 @@ namespace INFINITYHDCapture
 
             // Selecting index 0 fires format_change, which already copies the combo text into
             // m_sImageFormats.
-            this.cbColor.SelectedIndex = 0;
-            this.m_sImageFormats = this.cbColor.Text;
+            this.cbFormat.SelectedIndex = 0;
+            this.m_sImageFormats = this.cbFormat.Text;
             // The path keeps a trailing separator because file names are built by plain string
             // concatenation, not Path.Combine.
             this.txtFilePath.Text = Directory.GetCurrentDirectory() + ResourceStrings.GetString(670);
@@ -58,7 +58,7 @@ namespace INFINITYHDCapture
 
             // Registry settings are loaded after the defaults above, so any stored value overrides
             // them.
-            check_for_dialabox();
+            loadSettings();
 
             // Only the first path segment (the drive part) is shown in the collapsed status text;
             // the full path goes to the tooltip.
@@ -68,7 +68,7 @@ namespace INFINITYHDCapture
             // 1.
             if (int.Parse(this.m_sStartNumber) - 1 > 0)
             {
-                this.statusStrip1.Items[0].Text = System.Convert.ToString(splitted[0]) + ResourceStrings.GetString(687) + this.txtFileName.Text
+                this.statusStrip1.Items[0].Text = splitted[0] + ResourceStrings.GetString(687) + this.txtFileName.Text
                     + this.m_sZeroPadding + (int.Parse(this.m_sStartNumber) - 1) + this.m_sImageFormats;
                 // The tooltip holds the full path that status_DoubleClick opens, so it must stay
                 // an exact file name.
@@ -77,7 +77,7 @@ namespace INFINITYHDCapture
             }
             else
             {
-                this.statusStrip1.Items[0].Text = System.Convert.ToString(splitted[0]) + ResourceStrings.GetString(687) + this.txtFileName.Text
+                this.statusStrip1.Items[0].Text = splitted[0] + ResourceStrings.GetString(687) + this.txtFileName.Text
                     + this.m_sZeroPadding + this.m_sStartNumber + this.m_sImageFormats;
                 this.m_ToolTip.SetToolTip(this.statusStrip1, this.txtFilePath.Text + this.txtFileName.Text
                     + this.m_sZeroPadding + this.m_sStartNumber + this.m_sImageFormats);
@@ -103,9 +103,9 @@ namespace INFINITYHDCapture
                 this.isCamStarted = true;
                 // The delegate is stored in a field so it stays referenced for as long as native
                 // code may call it.
-                this.callbackInit = new HdCamNative.HdCamEventCallback(drawing);
-                // The mask 255 registers the callback for every event bit that drawing switches on
-                // (2, 4, 8, 16, 64).
+                this.callbackInit = new HdCamNative.HdCamEventCallback(cameraEvent);
+                // The mask 255 registers the callback for every event bit that cameraEvent switches
+                // on (2, 4, 8, 16, 64).
                 this.callbackResult = HdCamNative.HdCamRegisterEventCallback(this.m_camera.Handle, 255, this.callbackInit, 0);
             }
             // Without a camera, every control that talks to it is disabled, since those handlers
@@ -116,7 +116,7 @@ namespace INFINITYHDCapture
                 this.m_btnGrab.Enabled = false;
                 this.m_btnCapture.Enabled = false;
                 this.m_trackBarExpControl.Enabled = false;
-                this.checkBox1.Enabled = false;
+                this.chkLighting.Enabled = false;
             }
         }
 
@@ -145,22 +145,22 @@ namespace INFINITYHDCapture
             this.m_btnOptions = new System.Windows.Forms.Button();
             this.m_progressBar = new System.Windows.Forms.ProgressBar();
             this.m_panel = new System.Windows.Forms.Panel();
-            this.groupBox1 = new System.Windows.Forms.GroupBox();
-            this.checkBox1 = new System.Windows.Forms.CheckBox();
-            this.cbColor = new System.Windows.Forms.ComboBox();
+            this.grpOutput = new System.Windows.Forms.GroupBox();
+            this.chkLighting = new System.Windows.Forms.CheckBox();
+            this.cbFormat = new System.Windows.Forms.ComboBox();
             this.lblFormat = new System.Windows.Forms.Label();
             this.lblDigits = new System.Windows.Forms.Label();
             this.lblStartNumber = new System.Windows.Forms.Label();
-            this.m_numUpDownFrameCount = new System.Windows.Forms.NumericUpDown();
-            this.m_numUpDownSequenceCount = new System.Windows.Forms.NumericUpDown();
+            this.m_numUpDownStartNumber = new System.Windows.Forms.NumericUpDown();
+            this.m_numUpDownDigits = new System.Windows.Forms.NumericUpDown();
             this.lblUpdatedPath = new System.Windows.Forms.Label();
             this.label8 = new System.Windows.Forms.Label();
             this.label6 = new System.Windows.Forms.Label();
             this.txtFileName = new System.Windows.Forms.TextBox();
             this.label11 = new System.Windows.Forms.Label();
-            this.button4 = new System.Windows.Forms.Button();
+            this.btnBrowse = new System.Windows.Forms.Button();
             this.txtFilePath = new System.Windows.Forms.TextBox();
-            this.groupBox4 = new System.Windows.Forms.GroupBox();
+            this.grpExposure = new System.Windows.Forms.GroupBox();
             this.m_trackBarExpControl = new System.Windows.Forms.TrackBar();
             this.m_lblExposure = new System.Windows.Forms.Label();
             this.m_lblExpControl = new System.Windows.Forms.Label();
@@ -173,10 +173,10 @@ namespace INFINITYHDCapture
             this.rbWidthMarker = new System.Windows.Forms.RadioButton();
             this.bw_lighting = new System.ComponentModel.BackgroundWorker();
             this.m_panel.SuspendLayout();
-            this.groupBox1.SuspendLayout();
-            ((System.ComponentModel.ISupportInitialize)(this.m_numUpDownFrameCount)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.m_numUpDownSequenceCount)).BeginInit();
-            this.groupBox4.SuspendLayout();
+            this.grpOutput.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.m_numUpDownStartNumber)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.m_numUpDownDigits)).BeginInit();
+            this.grpExposure.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.m_trackBarExpControl)).BeginInit();
             this.statusStrip1.SuspendLayout();
             this.SuspendLayout();
@@ -232,61 +232,61 @@ namespace INFINITYHDCapture
             // 
             // m_panel
             // 
-            this.m_panel.Controls.Add(this.groupBox1);
-            this.m_panel.Controls.Add(this.groupBox4);
+            this.m_panel.Controls.Add(this.grpOutput);
+            this.m_panel.Controls.Add(this.grpExposure);
             this.m_panel.Location = new System.Drawing.Point(197, 6);
             this.m_panel.Name = ResourceStrings.GetString(898);
             this.m_panel.Size = new System.Drawing.Size(414, 220);
             this.m_panel.TabIndex = 7;
             // 
-            // groupBox1
+            // grpOutput
             // 
-            this.groupBox1.Controls.Add(this.checkBox1);
-            this.groupBox1.Controls.Add(this.cbColor);
-            this.groupBox1.Controls.Add(this.lblFormat);
-            this.groupBox1.Controls.Add(this.lblDigits);
-            this.groupBox1.Controls.Add(this.lblStartNumber);
-            this.groupBox1.Controls.Add(this.m_numUpDownFrameCount);
-            this.groupBox1.Controls.Add(this.m_numUpDownSequenceCount);
-            this.groupBox1.Controls.Add(this.lblUpdatedPath);
-            this.groupBox1.Controls.Add(this.label8);
-            this.groupBox1.Controls.Add(this.label6);
-            this.groupBox1.Controls.Add(this.txtFileName);
-            this.groupBox1.Controls.Add(this.label11);
-            this.groupBox1.Controls.Add(this.button4);
-            this.groupBox1.Controls.Add(this.txtFilePath);
-            this.groupBox1.Location = new System.Drawing.Point(11, 80);
-            this.groupBox1.Name = ResourceStrings.GetString(905);
-            this.groupBox1.Size = new System.Drawing.Size(389, 137);
-            this.groupBox1.TabIndex = 24;
-            this.groupBox1.TabStop = false;
-            this.groupBox1.Text = ResourceStrings.GetString(915);
+            this.grpOutput.Controls.Add(this.chkLighting);
+            this.grpOutput.Controls.Add(this.cbFormat);
+            this.grpOutput.Controls.Add(this.lblFormat);
+            this.grpOutput.Controls.Add(this.lblDigits);
+            this.grpOutput.Controls.Add(this.lblStartNumber);
+            this.grpOutput.Controls.Add(this.m_numUpDownStartNumber);
+            this.grpOutput.Controls.Add(this.m_numUpDownDigits);
+            this.grpOutput.Controls.Add(this.lblUpdatedPath);
+            this.grpOutput.Controls.Add(this.label8);
+            this.grpOutput.Controls.Add(this.label6);
+            this.grpOutput.Controls.Add(this.txtFileName);
+            this.grpOutput.Controls.Add(this.label11);
+            this.grpOutput.Controls.Add(this.btnBrowse);
+            this.grpOutput.Controls.Add(this.txtFilePath);
+            this.grpOutput.Location = new System.Drawing.Point(11, 80);
+            this.grpOutput.Name = ResourceStrings.GetString(905);
+            this.grpOutput.Size = new System.Drawing.Size(389, 137);
+            this.grpOutput.TabIndex = 24;
+            this.grpOutput.TabStop = false;
+            this.grpOutput.Text = ResourceStrings.GetString(915);
             // 
-            // checkBox1
+            // chkLighting
             // 
-            this.checkBox1.AutoSize = true;
-            this.checkBox1.Location = new System.Drawing.Point(201, 109);
-            this.checkBox1.Name = ResourceStrings.GetString(936);
-            this.checkBox1.Size = new System.Drawing.Size(152, 17);
-            this.checkBox1.TabIndex = 32;
-            this.checkBox1.Text = ResourceStrings.GetString(961);
-            this.checkBox1.UseVisualStyleBackColor = true;
-            this.checkBox1.CheckedChanged += new EventHandler(check_change);
+            this.chkLighting.AutoSize = true;
+            this.chkLighting.Location = new System.Drawing.Point(201, 109);
+            this.chkLighting.Name = ResourceStrings.GetString(936);
+            this.chkLighting.Size = new System.Drawing.Size(152, 17);
+            this.chkLighting.TabIndex = 32;
+            this.chkLighting.Text = ResourceStrings.GetString(961);
+            this.chkLighting.UseVisualStyleBackColor = true;
+            this.chkLighting.CheckedChanged += new EventHandler(lighting_change);
             // 
-            // cbColor
+            // cbFormat
             // 
-            this.cbColor.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.cbColor.FormattingEnabled = true;
-            this.cbColor.Items.AddRange(new object[] {
+            this.cbFormat.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.cbFormat.FormattingEnabled = true;
+            this.cbFormat.Items.AddRange(new object[] {
             ResourceStrings.GetString(986),
             ResourceStrings.GetString(991),
             ResourceStrings.GetString(996),
             ResourceStrings.GetString(1001)});
-            this.cbColor.Location = new System.Drawing.Point(200, 37);
-            this.cbColor.Name = ResourceStrings.GetString(1007);
-            this.cbColor.Size = new System.Drawing.Size(48, 21);
-            this.cbColor.TabIndex = 20;
-            this.cbColor.SelectedIndexChanged += new EventHandler(format_change);
+            this.cbFormat.Location = new System.Drawing.Point(200, 37);
+            this.cbFormat.Name = ResourceStrings.GetString(1007);
+            this.cbFormat.Size = new System.Drawing.Size(48, 21);
+            this.cbFormat.TabIndex = 20;
+            this.cbFormat.SelectedIndexChanged += new EventHandler(format_change);
             // 
             // lblFormat
             // 
@@ -315,25 +315,25 @@ namespace INFINITYHDCapture
             this.lblStartNumber.TabIndex = 29;
             this.lblStartNumber.Text = ResourceStrings.GetString(1058);
             // 
-            // m_numUpDownFrameCount
+            // m_numUpDownStartNumber
             // 
-            this.m_numUpDownFrameCount.Location = new System.Drawing.Point(314, 38);
-            this.m_numUpDownFrameCount.Maximum = new decimal(new int[] { 99999, 0, 0, 0 });
-            this.m_numUpDownFrameCount.Name = ResourceStrings.GetString(1072);
-            this.m_numUpDownFrameCount.Size = new System.Drawing.Size(67, 20);
-            this.m_numUpDownFrameCount.TabIndex = 22;
-            this.m_numUpDownFrameCount.ValueChanged += new EventHandler(num_change);
+            this.m_numUpDownStartNumber.Location = new System.Drawing.Point(314, 38);
+            this.m_numUpDownStartNumber.Maximum = new decimal(new int[] { 99999, 0, 0, 0 });
+            this.m_numUpDownStartNumber.Name = ResourceStrings.GetString(1072);
+            this.m_numUpDownStartNumber.Size = new System.Drawing.Size(67, 20);
+            this.m_numUpDownStartNumber.TabIndex = 22;
+            this.m_numUpDownStartNumber.ValueChanged += new EventHandler(num_change);
             // 
-            // m_numUpDownSequenceCount
+            // m_numUpDownDigits
             // 
-            this.m_numUpDownSequenceCount.Location = new System.Drawing.Point(254, 38);
-            this.m_numUpDownSequenceCount.Maximum = new decimal(new int[] { 5, 0, 0, 0 });
-            this.m_numUpDownSequenceCount.Minimum = new decimal(new int[] { 1, 0, 0, 0 });
-            this.m_numUpDownSequenceCount.Name = ResourceStrings.GetString(1089);
-            this.m_numUpDownSequenceCount.Size = new System.Drawing.Size(54, 20);
-            this.m_numUpDownSequenceCount.TabIndex = 21;
-            this.m_numUpDownSequenceCount.Value = new decimal(new int[] { 1, 0, 0, 0 });
-            this.m_numUpDownSequenceCount.ValueChanged += new EventHandler(sequenceCount_change);
+            this.m_numUpDownDigits.Location = new System.Drawing.Point(254, 38);
+            this.m_numUpDownDigits.Maximum = new decimal(new int[] { 5, 0, 0, 0 });
+            this.m_numUpDownDigits.Minimum = new decimal(new int[] { 1, 0, 0, 0 });
+            this.m_numUpDownDigits.Name = ResourceStrings.GetString(1089);
+            this.m_numUpDownDigits.Size = new System.Drawing.Size(54, 20);
+            this.m_numUpDownDigits.TabIndex = 21;
+            this.m_numUpDownDigits.Value = new decimal(new int[] { 1, 0, 0, 0 });
+            this.m_numUpDownDigits.ValueChanged += new EventHandler(digits_change);
             // 
             // lblUpdatedPath
             // 
@@ -380,15 +380,15 @@ namespace INFINITYHDCapture
             this.label11.TabIndex = 23;
             this.label11.Text = ResourceStrings.GetString(1178);
             // 
-            // button4
+            // btnBrowse
             // 
-            this.button4.Location = new System.Drawing.Point(316, 76);
-            this.button4.Name = ResourceStrings.GetString(1196);
-            this.button4.Size = new System.Drawing.Size(67, 23);
-            this.button4.TabIndex = 24;
-            this.button4.Text = ResourceStrings.GetString(1206);
-            this.button4.UseVisualStyleBackColor = true;
-            this.button4.Click += new EventHandler(browseButton_Click);
+            this.btnBrowse.Location = new System.Drawing.Point(316, 76);
+            this.btnBrowse.Name = ResourceStrings.GetString(1196);
+            this.btnBrowse.Size = new System.Drawing.Size(67, 23);
+            this.btnBrowse.TabIndex = 24;
+            this.btnBrowse.Text = ResourceStrings.GetString(1206);
+            this.btnBrowse.UseVisualStyleBackColor = true;
+            this.btnBrowse.Click += new EventHandler(browseButton_Click);
             // 
             // txtFilePath
             // 
@@ -397,17 +397,17 @@ namespace INFINITYHDCapture
             this.txtFilePath.Size = new System.Drawing.Size(298, 20);
             this.txtFilePath.TabIndex = 23;
             // 
-            // groupBox4
+            // grpExposure
             // 
-            this.groupBox4.Controls.Add(this.m_trackBarExpControl);
-            this.groupBox4.Controls.Add(this.m_lblExposure);
-            this.groupBox4.Controls.Add(this.m_lblExpControl);
-            this.groupBox4.Location = new System.Drawing.Point(11, 7);
-            this.groupBox4.Name = ResourceStrings.GetString(0);
-            this.groupBox4.Size = new System.Drawing.Size(389, 63);
-            this.groupBox4.TabIndex = 23;
-            this.groupBox4.TabStop = false;
-            this.groupBox4.Text = ResourceStrings.GetString(1224);
+            this.grpExposure.Controls.Add(this.m_trackBarExpControl);
+            this.grpExposure.Controls.Add(this.m_lblExposure);
+            this.grpExposure.Controls.Add(this.m_lblExpControl);
+            this.grpExposure.Location = new System.Drawing.Point(11, 7);
+            this.grpExposure.Name = ResourceStrings.GetString(0);
+            this.grpExposure.Size = new System.Drawing.Size(389, 63);
+            this.grpExposure.TabIndex = 23;
+            this.grpExposure.TabStop = false;
+            this.grpExposure.Text = ResourceStrings.GetString(1224);
             // 
             // m_trackBarExpControl
             // 
@@ -520,12 +520,12 @@ namespace INFINITYHDCapture
             this.HelpButtonClicked += new CancelEventHandler(form_HelpButtonClicked);
             this.FormClosing += new FormClosingEventHandler(form_FormClosing);
             this.m_panel.ResumeLayout(false);
-            this.groupBox1.ResumeLayout(false);
-            this.groupBox1.PerformLayout();
-            ((System.ComponentModel.ISupportInitialize)(this.m_numUpDownFrameCount)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.m_numUpDownSequenceCount)).EndInit();
-            this.groupBox4.ResumeLayout(false);
-            this.groupBox4.PerformLayout();
+            this.grpOutput.ResumeLayout(false);
+            this.grpOutput.PerformLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.m_numUpDownStartNumber)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.m_numUpDownDigits)).EndInit();
+            this.grpExposure.ResumeLayout(false);
+            this.grpExposure.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.m_trackBarExpControl)).EndInit();
             this.statusStrip1.ResumeLayout(false);
             this.statusStrip1.PerformLayout();
@@ -557,7 +557,7 @@ namespace INFINITYHDCapture
         /// <summary>
         /// Loads the saved settings from the registry.
         /// </summary>
-        void check_for_dialabox()
+        void loadSettings()
         {
             try
             {
@@ -567,23 +567,22 @@ namespace INFINITYHDCapture
                 object val = currentLocation.GetValue(ResourceStrings.GetString(1406));
                 if (null != val)
                 {
-                    this.m_sSettings = currentLocation.GetValue(ResourceStrings.GetString(1406)).ToString();
-                    String[] splitted;
+                    this.m_sSettings = val.ToString();
                     // Settings are stored as one newline-separated string in a fixed order: path,
                     // name, start number, digits, format, lighting flag; updateSaveSettings must
                     // write the same order.
-                    splitted = this.m_sSettings.Split('\n');
-                    this.txtFilePath.Text = System.Convert.ToString(splitted[0]);
-                    this.txtFileName.Text = System.Convert.ToString(splitted[1]);
-                    // Setting the numeric boxes fires num_change and sequenceCount_change, which
+                    String[] splitted = this.m_sSettings.Split('\n');
+                    this.txtFilePath.Text = splitted[0];
+                    this.txtFileName.Text = splitted[1];
+                    // Setting the numeric boxes fires num_change and digits_change, which
                     // rebuild the start number and zero padding strings.
-                    this.m_numUpDownFrameCount.Value = (decimal)int.Parse(splitted[2]);
-                    this.m_numUpDownSequenceCount.Value = (decimal)int.Parse(splitted[3]);
-                    this.m_sImageFormats = System.Convert.ToString(splitted[4]);
-                    this.cbColor.SelectedItem = this.m_sImageFormats;
-                    // Assigning Checked fires check_change, which can start the lighting worker
+                    this.m_numUpDownStartNumber.Value = int.Parse(splitted[2]);
+                    this.m_numUpDownDigits.Value = int.Parse(splitted[3]);
+                    this.m_sImageFormats = splitted[4];
+                    this.cbFormat.SelectedItem = this.m_sImageFormats;
+                    // Assigning Checked fires lighting_change, which can start the lighting worker
                     // when the camera is already connected.
-                    this.checkBox1.Checked = System.Convert.ToBoolean(splitted[5]);
+                    this.chkLighting.Checked = System.Convert.ToBoolean(splitted[5]);
                 }
             }
             catch 
@@ -594,7 +593,7 @@ namespace INFINITYHDCapture
         /// <summary>
         /// Camera event callback.
         /// </summary>
-        void drawing(int msg, int param)
+        void cameraEvent(int msg, int param)
         {
             System.Console.WriteLine(ResourceStrings.GetString(1415) + param);
             switch (param)
@@ -606,7 +605,7 @@ namespace INFINITYHDCapture
                     startGrab();
                     break;
                 case 8:
-                    check_minidial();
+                    connectCamera();
                     break;
                 case 16:
                     changeUIStopped();
@@ -636,7 +635,7 @@ namespace INFINITYHDCapture
                 this.m_btnGrab.Enabled = false;
                 this.m_btnCapture.Enabled = false;
                 this.m_btnConnect.Enabled = false;
-                this.checkBox1.Enabled = false;
+                this.chkLighting.Enabled = false;
             }
         }
 
@@ -655,7 +654,7 @@ namespace INFINITYHDCapture
                 this.m_btnGrab.Enabled = true;
                 this.m_btnCapture.Enabled = true;
                 this.m_btnConnect.Enabled = true;
-                this.checkBox1.Enabled = true;
+                this.chkLighting.Enabled = true;
             }
         }
 
@@ -681,7 +680,7 @@ namespace INFINITYHDCapture
                 this.m_btnCapture.Enabled = false;
                 this.m_btnConnect.Enabled = false;
                 this.m_trackBarExpControl.Enabled = false;
-                this.checkBox1.Enabled = false;
+                this.chkLighting.Enabled = false;
                 this.p_grabbing = true;
                 this.m_progressBar.Visible = true;
                 // If the worker is still busy, the state set just above is rolled back so the UI
@@ -691,7 +690,7 @@ namespace INFINITYHDCapture
                     this.m_btnCapture.Enabled = true;
                     this.m_btnConnect.Enabled = true;
                     this.m_trackBarExpControl.Enabled = true;
-                    this.checkBox1.Enabled = true;
+                    this.chkLighting.Enabled = true;
                     this.p_grabbing = false;
                     this.m_progressBar.Visible = false;
                     return;
@@ -723,7 +722,7 @@ namespace INFINITYHDCapture
                 this.m_btnGrab.Enabled = false;
                 this.m_btnConnect.Enabled = false;
                 this.m_trackBarExpControl.Enabled = false;
-                this.checkBox1.Enabled = false;
+                this.chkLighting.Enabled = false;
                 this.p_capturing = true;
                 this.m_progressBar.Visible = true;
                 if (this.bw_capture.IsBusy)
@@ -731,7 +730,7 @@ namespace INFINITYHDCapture
                     this.m_btnGrab.Enabled = true;
                     this.m_btnConnect.Enabled = true;
                     this.m_trackBarExpControl.Enabled = true;
-                    this.checkBox1.Enabled = true;
+                    this.chkLighting.Enabled = true;
                     this.p_capturing = false;
                     this.m_progressBar.Visible = false;
                     return;
@@ -747,11 +746,11 @@ namespace INFINITYHDCapture
         /// <summary>
         /// Connects to the desired camera.
         /// </summary>
-        void check_minidial()
+        void connectCamera()
         {
             if (this.InvokeRequired)
             {
-                Invoke(new MethodInvoker(check_minidial));
+                Invoke(new MethodInvoker(connectCamera));
                 return;
             }
             int devicecount = HdCamNative.HdCamNumDevice();
@@ -764,7 +763,7 @@ namespace INFINITYHDCapture
                     this.m_camera = new HdCamSilverado(this.m_iCamDesired);
                     this.m_camera.Connect();
                     this.m_trackBarExpControl.Value = this.m_camera.GetIntegerParameter(ResourceStrings.GetString(730));
-                    this.callbackInit = new HdCamNative.HdCamEventCallback(drawing);
+                    this.callbackInit = new HdCamNative.HdCamEventCallback(cameraEvent);
                     this.callbackResult = HdCamNative.HdCamRegisterEventCallback(this.m_camera.Handle, 255,
                         this.callbackInit, 0);
                 }
@@ -784,7 +783,7 @@ namespace INFINITYHDCapture
                 this.m_btnGrab.Enabled = true;
                 this.m_btnCapture.Enabled = true;
                 this.m_trackBarExpControl.Enabled = true;
-                this.checkBox1.Enabled = true;
+                this.chkLighting.Enabled = true;
             }
             if (this.m_camera == null)
             {
@@ -821,7 +820,7 @@ namespace INFINITYHDCapture
             this.m_btnGrab.Enabled = false;
             this.m_btnCapture.Enabled = false;
             this.m_trackBarExpControl.Enabled = false;
-            this.checkBox1.Enabled = false;
+            this.chkLighting.Enabled = false;
         }
 
         void connectButton_Click(object sender, EventArgs e)
@@ -829,7 +828,7 @@ namespace INFINITYHDCapture
             // Connect and disconnect are refused while a grab or capture is running.
             if (this.m_btnConnect.Text == ResourceStrings.GetString(852) && !this.p_grabbing && !this.p_capturing)
             {
-                check_minidial();
+                connectCamera();
                 return;
             }
             if (this.m_btnConnect.Text == ResourceStrings.GetString(747) && !this.p_grabbing && !this.p_capturing)
@@ -854,14 +853,14 @@ namespace INFINITYHDCapture
                 String[] splitted = this.txtFilePath.Text.Split('\\');
                 if (int.Parse(this.m_sStartNumber) - 1 > 0)
                 {
-                    this.statusStrip1.Items[0].Text = System.Convert.ToString(splitted[0]) + ResourceStrings.GetString(687) + this.txtFileName.Text
+                    this.statusStrip1.Items[0].Text = splitted[0] + ResourceStrings.GetString(687) + this.txtFileName.Text
                         + this.m_sZeroPadding + (int.Parse(this.m_sStartNumber) - 1) + this.m_sImageFormats;
                     this.m_ToolTip.SetToolTip(this.statusStrip1, this.txtFilePath.Text + this.txtFileName.Text
                         + this.m_sZeroPadding + (int.Parse(this.m_sStartNumber) - 1) + this.m_sImageFormats);
                 }
                 else
                 {
-                    this.statusStrip1.Items[0].Text = System.Convert.ToString(splitted[0]) + ResourceStrings.GetString(687) + this.txtFileName.Text
+                    this.statusStrip1.Items[0].Text = splitted[0] + ResourceStrings.GetString(687) + this.txtFileName.Text
                         + this.m_sZeroPadding + this.m_sStartNumber + this.m_sImageFormats;
                     this.m_ToolTip.SetToolTip(this.statusStrip1, this.txtFilePath.Text + this.txtFileName.Text
                         + this.m_sZeroPadding + this.m_sStartNumber + this.m_sImageFormats);
@@ -894,8 +893,7 @@ namespace INFINITYHDCapture
         void browseButton_Click(object sender, EventArgs e)
         {
             FolderBrowserDialog folder_browser = new FolderBrowserDialog();
-            DialogResult res;
-            res = folder_browser.ShowDialog();
+            folder_browser.ShowDialog();
             // An empty selected path means the dialog was cancelled or nothing was chosen, so the
             // current folder is kept.
             if (folder_browser.SelectedPath == "")
@@ -934,9 +932,7 @@ namespace INFINITYHDCapture
 
         void timerProg_Tick(object sender, EventArgs e)
         {
-            int value = this.m_progressBar.Value;
-            int max = 100;
-            if (value < max)
+            if (this.m_progressBar.Value < 100)
             {
                 m_progressBar.Value = m_progressBar.Value + 1;
                 return;
@@ -951,17 +947,16 @@ namespace INFINITYHDCapture
             {
                 return;
             }
-            // changestuff is set when the last save failed, so the number is not advanced past a
-            // file that was never written.
-            if (this.changestuff)
+            // After a failed save the number is not advanced past a file that was never written.
+            if (this.lastSaveFailed)
             {
                 return;
             }
             // Moves the start number one past the file just saved, up to the box maximum of 99999;
             // at the maximum the user is told instead.
-            if (this.m_numUpDownFrameCount.Value < this.m_numUpDownFrameCount.Maximum)
+            if (this.m_numUpDownStartNumber.Value < this.m_numUpDownStartNumber.Maximum)
             {
-                this.m_numUpDownFrameCount.Value = (decimal)(this.m_iCurrentNumber + 1);
+                this.m_numUpDownStartNumber.Value = this.m_iCurrentNumber + 1;
                 return;
             }
             MessageBox.Show(ResourceStrings.GetString(1462), ResourceStrings.GetString(476));
@@ -973,7 +968,7 @@ namespace INFINITYHDCapture
             this.m_btnCapture.Enabled = true;
             this.m_btnConnect.Enabled = true;
             this.m_trackBarExpControl.Enabled = true;
-            this.checkBox1.Enabled = true;
+            this.chkLighting.Enabled = true;
         }
 
         void grabber_Completed(object sender, RunWorkerCompletedEventArgs e)
@@ -991,7 +986,7 @@ namespace INFINITYHDCapture
         {
             if (this.txtFilePath.Text == "")
             {
-                this.changestuff = true;
+                this.lastSaveFailed = true;
                 this.bw_grab.ReportProgress(100);
                 MessageBox.Show(ResourceStrings.GetString(1567), ResourceStrings.GetString(476));
                 return;
@@ -1012,20 +1007,19 @@ namespace INFINITYHDCapture
             //save the image, make sure to set the format to be saved in properly
             try
             {
-                string c = this.m_sImageFormats;
-                if (c == ResourceStrings.GetString(986))
+                if (this.m_sImageFormats == ResourceStrings.GetString(986))
                 {
                     bm.Save(this.m_saveLocation, System.Drawing.Imaging.ImageFormat.Bmp);
                 }
-                else if (c == ResourceStrings.GetString(991))
+                else if (this.m_sImageFormats == ResourceStrings.GetString(991))
                 {
                     bm.Save(this.m_saveLocation, System.Drawing.Imaging.ImageFormat.Jpeg);
                 }
-                else if (c == ResourceStrings.GetString(996))
+                else if (this.m_sImageFormats == ResourceStrings.GetString(996))
                 {
                     bm.Save(this.m_saveLocation, System.Drawing.Imaging.ImageFormat.Png);
                 }
-                else if (c == ResourceStrings.GetString(1001))
+                else if (this.m_sImageFormats == ResourceStrings.GetString(1001))
                 {
                     bm.Save(this.m_saveLocation, System.Drawing.Imaging.ImageFormat.Tiff);
                 }
@@ -1034,11 +1028,11 @@ namespace INFINITYHDCapture
                     // An unknown format string falls back to BMP.
                     bm.Save(this.m_saveLocation, System.Drawing.Imaging.ImageFormat.Bmp);
                 }
-                this.changestuff = false;
+                this.lastSaveFailed = false;
             }
             catch
             {
-                this.changestuff = true;
+                this.lastSaveFailed = true;
                 this.bw_grab.ReportProgress(100);
                 MessageBox.Show(ResourceStrings.GetString(1606), ResourceStrings.GetString(476));
             }
@@ -1086,7 +1080,7 @@ namespace INFINITYHDCapture
             this.m_btnGrab.Enabled = true;
             this.m_btnConnect.Enabled = true;
             this.m_trackBarExpControl.Enabled = true;
-            this.checkBox1.Enabled = true;
+            this.chkLighting.Enabled = true;
         }
 
         void fileName_change(object sender, EventArgs e)
@@ -1097,12 +1091,12 @@ namespace INFINITYHDCapture
         /// <summary>
         /// Rebuilds the zero padding of the file number.
         /// </summary>
-        void sequenceCount_change(object sender, EventArgs e)
+        void digits_change(object sender, EventArgs e)
         {
             // The padding is a prefix of Digits minus one copies of the resource string, not a
             // fixed-width format. Example: Digits 3 gives two copies before the number.
             this.m_sZeroPadding = "";
-            for (int i = 1; i < this.m_numUpDownSequenceCount.Value; i++)
+            for (int i = 1; i < this.m_numUpDownDigits.Value; i++)
             {
                 this.m_sZeroPadding = this.m_sZeroPadding + ResourceStrings.GetString(639);
             }
@@ -1112,7 +1106,7 @@ namespace INFINITYHDCapture
         void num_change(object sender, EventArgs e)
         {
             // Kept as text so it can be concatenated straight into file names.
-            this.m_sStartNumber = System.Convert.ToString(this.m_numUpDownFrameCount.Value);
+            this.m_sStartNumber = System.Convert.ToString(this.m_numUpDownStartNumber.Value);
             this.lblUpdatedPath.Text = ResourceStrings.GetString(672) + this.txtFileName.Text + this.m_sZeroPadding + this.m_sStartNumber + this.m_sImageFormats;
         }
 
@@ -1120,10 +1114,10 @@ namespace INFINITYHDCapture
         {
             try
             {
-                // Field order must match the split in check_for_dialabox.
+                // Field order must match the split in loadSettings.
                 this.m_sSettings = this.txtFilePath.Text + ResourceStrings.GetString(622) + this.txtFileName.Text + ResourceStrings.GetString(622)
-                    + m_numUpDownFrameCount.Value + ResourceStrings.GetString(622) + m_numUpDownSequenceCount.Value + ResourceStrings.GetString(622)
-                    + this.m_sImageFormats + ResourceStrings.GetString(622) + this.checkBox1.Checked;
+                    + m_numUpDownStartNumber.Value + ResourceStrings.GetString(622) + m_numUpDownDigits.Value + ResourceStrings.GetString(622)
+                    + this.m_sImageFormats + ResourceStrings.GetString(622) + this.chkLighting.Checked;
                 // Writing under LocalMachine can fail without sufficient rights; the failure is
                 // reported and settings are not kept.
                 using Microsoft.Win32.RegistryKey currentLocation = Registry.LocalMachine.CreateSubKey(ResourceStrings.GetString(1357));
@@ -1179,7 +1173,7 @@ namespace INFINITYHDCapture
 
         void format_change(object sender, EventArgs e)
         {
-            this.m_sImageFormats = this.cbColor.Text;
+            this.m_sImageFormats = this.cbFormat.Text;
             this.lblUpdatedPath.Text = ResourceStrings.GetString(672) + this.txtFileName.Text + this.m_sZeroPadding + this.m_sStartNumber + this.m_sImageFormats;
         }
 
@@ -1191,9 +1185,9 @@ namespace INFINITYHDCapture
                 // key release.
                 this.m_camera.SetParameter(ResourceStrings.GetString(730), this.m_trackBarExpControl.Value.ToString());
             }
-            catch (System.Exception stale)
+            catch (System.Exception ex)
             {
-                MessageBox.Show(stale.StackTrace, ResourceStrings.GetString(476));
+                MessageBox.Show(ex.StackTrace, ResourceStrings.GetString(476));
             }
         }
 
@@ -1222,7 +1216,7 @@ namespace INFINITYHDCapture
         /// <summary>
         /// Switches the lighting in the background.
         /// </summary>
-        void check_change(object sender, EventArgs e)
+        void lighting_change(object sender, EventArgs e)
         {
             if (this.m_btnConnect.Text == ResourceStrings.GetString(747) && !this.p_grabbing && !this.p_capturing)
             {
@@ -1230,7 +1224,7 @@ namespace INFINITYHDCapture
                 this.m_btnConnect.Enabled = false;
                 this.m_trackBarExpControl.Enabled = false;
                 this.m_btnCapture.Enabled = false;
-                this.checkBox1.Enabled = false;
+                this.chkLighting.Enabled = false;
                 this.m_progressBar.Visible = true;
                 // If the lighting worker is still busy, the controls stay disabled until it
                 // finishes and lighting_Completed re-enables them.
@@ -1252,7 +1246,7 @@ namespace INFINITYHDCapture
             {
                 // Reads a control from the worker thread; the checked state must not change while
                 // it runs, which is why the checkbox is disabled first.
-                if (this.checkBox1.Checked)
+                if (this.chkLighting.Checked)
                 {
                     this.m_camera.SetParameter(ResourceStrings.GetString(1820), ResourceStrings.GetString(1833));
                     this.m_camera.SetParameter(ResourceStrings.GetString(1835), ResourceStrings.GetString(1833));
@@ -1279,7 +1273,7 @@ namespace INFINITYHDCapture
             this.m_btnGrab.Enabled = true;
             this.m_btnConnect.Enabled = true;
             this.m_trackBarExpControl.Enabled = true;
-            this.checkBox1.Enabled = true;
+            this.chkLighting.Enabled = true;
             this.m_btnCapture.Enabled = true;
         }
     }
