@@ -9,7 +9,7 @@ using Xunit;
 namespace INFINITYHDCapture.Tests
 {
     /// <summary>
-    /// The library's USB jobs, run on the hdcamapi stand-in (stubs/hdcamapi.c) and its camera.
+    /// The library on a USB camera: the hdcamapi stand-in (stubs/hdcamapi.c) and its camera.
     /// </summary>
     public class UsbCameraTests
     {
